@@ -1,0 +1,363 @@
+using System.Text.Json;
+using DigitalClay3D.Models;
+
+namespace DigitalClay3D.Services;
+
+public sealed partial class AppSettingsService
+{
+    private const string KeyDefaultMeshQuality = "DigitalClay3D.DefaultMeshQuality";
+    private const string KeyDefaultExportQuality = "DigitalClay3D.DefaultExportQuality";
+    private const string KeyDefaultHeightMm = "DigitalClay3D.DefaultHeightMm";
+    private const string KeyDefaultDiameterMm = "DigitalClay3D.DefaultDiameterMm";
+    private const string KeyDefaultWallThickness = "DigitalClay3D.DefaultWallThicknessMm";
+    private const string KeyDefaultBottomThickness = "DigitalClay3D.DefaultBottomThicknessMm";
+    private const string KeyDefaultClosedSolid = "DigitalClay3D.DefaultClosedSolid";
+    private const string KeyDefaultOpenTop = "DigitalClay3D.DefaultOpenTop";
+    private const string KeyDefaultPrinterPreset = "DigitalClay3D.DefaultPrinterPreset";
+    private const string KeyDefaultSurfaceColor = "DigitalClay3D.DefaultSurfaceColor";
+    private const string KeyAutoConfirmExitWithUnsaved = "DigitalClay3D.AutoConfirmExitWithUnsaved";
+    private const string KeyLibraryFolderPath = "DigitalClay3D.LibraryFolderPath";
+    private const string KeyUiTextScale = "DigitalClay3D.UiTextScale";
+    private const string KeyExperimentalPotteryWheel = "DigitalClay3D.ExperimentalPotteryWheel";
+    private const string KeyExperimentalPrinterSim = "DigitalClay3D.ExperimentalPrinterSim";
+    private const string KeyExperimentalMultiObjectLoft = "DigitalClay3D.ExperimentalMultiObjectLoft";
+    private const string KeyExperimentalClayonImport = "DigitalClay3D.ExperimentalClayonImport";
+    private const string KeyEnabledStampPatterns = "DigitalClay3D.EnabledStampPatterns";
+    private const string KeyEnabledRollerPatterns = "DigitalClay3D.EnabledRollerPatterns";
+    private const string KeyEnabledProfileTemplates = "DigitalClay3D.EnabledProfileTemplates";
+    private const string KeyEnabledCrossSectionTemplates = "DigitalClay3D.EnabledCrossSectionTemplates";
+
+    /// <summary>
+    /// A stored set equal to this marker is dropped on load so the set falls back to its default.
+    /// </summary>
+    private const string ShapeSetUnsetSentinel = "__default";
+    private const string SettingsFileName = "settings.json";
+    private const string KeyAcceptedEulaVersion = "DigitalClay3D.AcceptedEulaVersion";
+    private const string KeyAcceptedEulaTimestamp = "DigitalClay3D.AcceptedEulaTimestamp";
+    private const string KeyAcceptedEulaAppVersion = "DigitalClay3D.AcceptedEulaAppVersion";
+
+    public event Action? Changed;
+
+    private sealed class SettingsSnapshot
+    {
+        public string? DefaultMeshQuality { get; set; }
+        public string? DefaultExportQuality { get; set; }
+        public double DefaultHeightMm { get; set; }
+        public double DefaultDiameterMm { get; set; }
+        public double DefaultWallThicknessMm { get; set; }
+        public double DefaultBottomThicknessMm { get; set; }
+        public bool DefaultClosedSolid { get; set; }
+        public bool DefaultOpenTop { get; set; }
+        public string? DefaultPrinterPreset { get; set; }
+        public string? DefaultSurfaceColorHex { get; set; }
+        public bool AutoConfirmExitWithUnsaved { get; set; }
+        public string? LibraryFolderPath { get; set; }
+        public double UiTextScale { get; set; }
+        public bool ExperimentalPotteryWheel { get; set; }
+        public bool ExperimentalPrinterSimulation { get; set; }
+        public bool ExperimentalMultiObjectLoft { get; set; }
+        public bool ExperimentalClayonImport { get; set; }
+        public string? EnabledStampPatterns { get; set; }
+        public string? EnabledRollerPatterns { get; set; }
+        public string? EnabledProfileTemplates { get; set; }
+        public string? EnabledCrossSectionTemplates { get; set; }
+        public string? AcceptedEulaVersion { get; set; }
+        public string? AcceptedEulaTimestamp { get; set; }
+        public string? AcceptedEulaAppVersion { get; set; }
+    }
+
+    /// <summary>
+    /// Resolved on each access from the platform app data folder.
+    /// </summary>
+    private string SettingsFilePath => Path.Combine(FileSystem.AppDataDirectory, SettingsFileName);
+    private bool _loadedFromFile = false;
+    private bool _demoMode;
+
+    /// <summary>
+    /// Runs at most once per instance; the flag is set before reading so a failed read is not
+    /// retried.
+    /// </summary>
+    private void EnsureLoadedFromFile()
+    {
+        if (_loadedFromFile)
+            return;
+
+        // Set before the try so an unreadable or malformed file still counts as loaded and
+        // defaults are used.
+        _loadedFromFile = true;
+        try
+        {
+            if (!File.Exists(SettingsFilePath))
+                return;
+
+            SettingsSnapshot? snap;
+            // Missing JSON properties deserialize to null, zero or false, which the checks below
+            // use to keep defaults.
+            snap = JsonSerializer.Deserialize<SettingsSnapshot>(File.ReadAllText(SettingsFilePath));
+            if (snap == null)
+                return;
+
+            if (snap.DefaultMeshQuality != null)
+                _memStore[KeyDefaultMeshQuality] = snap.DefaultMeshQuality;
+            if (snap.DefaultExportQuality != null)
+                _memStore[KeyDefaultExportQuality] = snap.DefaultExportQuality;
+            // Zero or negative sizes are treated as absent, since the setters never store values
+            // below 1.
+            if (snap.DefaultHeightMm > 0)
+                _memStore[KeyDefaultHeightMm] = snap.DefaultHeightMm;
+            if (snap.DefaultDiameterMm > 0)
+                _memStore[KeyDefaultDiameterMm] = snap.DefaultDiameterMm;
+            if (snap.DefaultWallThicknessMm > 0)
+                _memStore[KeyDefaultWallThickness] = snap.DefaultWallThicknessMm;
+            if (snap.DefaultBottomThicknessMm > 0)
+                _memStore[KeyDefaultBottomThickness] = snap.DefaultBottomThicknessMm;
+            // Booleans are copied unconditionally because false cannot be told apart from missing.
+            _memStore[KeyDefaultClosedSolid] = snap.DefaultClosedSolid;
+            _memStore[KeyDefaultOpenTop] = snap.DefaultOpenTop;
+            if (snap.DefaultPrinterPreset != null)
+                _memStore[KeyDefaultPrinterPreset] = snap.DefaultPrinterPreset;
+            if (snap.DefaultSurfaceColorHex != null)
+                _memStore[KeyDefaultSurfaceColor] = snap.DefaultSurfaceColorHex;
+            _memStore[KeyAutoConfirmExitWithUnsaved] = snap.AutoConfirmExitWithUnsaved;
+            if (snap.LibraryFolderPath != null)
+                _memStore[KeyLibraryFolderPath] = snap.LibraryFolderPath;
+            if (snap.UiTextScale > 0)
+                _memStore[KeyUiTextScale] = snap.UiTextScale;
+            _memStore[KeyExperimentalPotteryWheel] = snap.ExperimentalPotteryWheel;
+            _memStore[KeyExperimentalPrinterSim] = snap.ExperimentalPrinterSimulation;
+            _memStore[KeyExperimentalMultiObjectLoft] = snap.ExperimentalMultiObjectLoft;
+            _memStore[KeyExperimentalClayonImport] = snap.ExperimentalClayonImport;
+            if (snap.EnabledStampPatterns != null)
+                _memStore[KeyEnabledStampPatterns] = snap.EnabledStampPatterns;
+            if (snap.EnabledRollerPatterns != null)
+                _memStore[KeyEnabledRollerPatterns] = snap.EnabledRollerPatterns;
+            if (snap.EnabledProfileTemplates != null)
+                _memStore[KeyEnabledProfileTemplates] = snap.EnabledProfileTemplates;
+            if (snap.EnabledCrossSectionTemplates != null)
+                _memStore[KeyEnabledCrossSectionTemplates] = snap.EnabledCrossSectionTemplates;
+            if (snap.AcceptedEulaVersion != null)
+                _memStore[KeyAcceptedEulaVersion] = snap.AcceptedEulaVersion;
+            if (snap.AcceptedEulaTimestamp != null)
+                _memStore[KeyAcceptedEulaTimestamp] = snap.AcceptedEulaTimestamp;
+            if (snap.AcceptedEulaAppVersion != null)
+                _memStore[KeyAcceptedEulaAppVersion] = snap.AcceptedEulaAppVersion;
+
+            // Runs after all copies, so a marker read from the file never survives in memory.
+            foreach (string key in new[] { KeyEnabledStampPatterns, KeyEnabledRollerPatterns, KeyEnabledProfileTemplates, KeyEnabledCrossSectionTemplates })
+            {
+                // The indexer throws if a key is absent, so this relies on all four keys being
+                // present by now.
+                if (_memStore[key] is string s && s == ShapeSetUnsetSentinel)
+                    _memStore.Remove(key);
+            }
+        }
+        catch (Exception ex) when (ex is IOException or JsonException or UnauthorizedAccessException)
+        {
+            Console.WriteLine($"[AppSettingsService] Failed to read settings from {SettingsFilePath}: {ex.Message}. Using defaults.");
+        }
+    }
+
+    private readonly Dictionary<string, object> _memStore = new();
+
+    public AppSettingsService()
+    {
+    }
+
+    public MeshQuality DefaultMeshQuality
+    {
+        set => SetString(KeyDefaultMeshQuality, value.ToString());
+    }
+
+    public MeshQuality DefaultExportQuality
+    {
+        set => SetString(KeyDefaultExportQuality, value.ToString());
+    }
+
+    public double DefaultHeightMm
+    {
+        // Sizes are floored at 1 mm, which matches the "> 0" rule used when loading.
+        set => SetDouble(KeyDefaultHeightMm, Math.Max(1, value));
+    }
+
+    public double DefaultDiameterMm
+    {
+        set => SetDouble(KeyDefaultDiameterMm, Math.Max(1, value));
+    }
+
+    public double DefaultWallThicknessMm
+    {
+        set => SetDouble(KeyDefaultWallThickness, Math.Max(1, value));
+    }
+
+    public double DefaultBottomThicknessMm
+    {
+        set => SetDouble(KeyDefaultBottomThickness, Math.Max(1, value));
+    }
+
+    public bool DefaultClosedSolid
+    {
+        set => SetBool(KeyDefaultClosedSolid, value);
+    }
+
+    public bool DefaultOpenTop
+    {
+        set => SetBool(KeyDefaultOpenTop, value);
+    }
+
+    public string DefaultPrinterPreset
+    {
+        set => SetString(KeyDefaultPrinterPreset, value);
+    }
+
+    public string DefaultSurfaceColorHex
+    {
+        set => SetString(KeyDefaultSurfaceColor, value);
+    }
+
+    public bool AutoConfirmExitWithUnsaved
+    {
+        set => SetBool(KeyAutoConfirmExitWithUnsaved, value);
+    }
+
+    public string LibraryFolderPath
+    {
+        set => SetString(KeyLibraryFolderPath, value);
+    }
+
+    public double UiTextScale
+    {
+        // Rounded to two decimals and then clamped, so the stored value is always inside the UI
+        // scale range.
+        set => SetDouble(KeyUiTextScale, Math.Clamp(Math.Round(value, 2), AppUiScaleService.MinScale, AppUiScaleService.MaxScale));
+    }
+
+    public bool ExperimentalPotteryWheel
+    {
+        set => SetBool(KeyExperimentalPotteryWheel, value);
+    }
+
+    public bool ExperimentalPrinterSimulation
+    {
+        set => SetBool(KeyExperimentalPrinterSim, value);
+    }
+
+    public bool ExperimentalClayonImport
+    {
+        set => SetBool(KeyExperimentalClayonImport, value);
+    }
+
+    public bool ExperimentalMultiObjectLoft
+    {
+        set => SetBool(KeyExperimentalMultiObjectLoft, value);
+    }
+
+    public HashSet<string> EnabledStampPatterns
+    {
+        // Entries are joined with a NUL separator, so names must not contain NUL or they will
+        // split on reload.
+        set => SetString(KeyEnabledStampPatterns, string.Join('\0', value));
+    }
+
+    public HashSet<string> EnabledRollerPatterns
+    {
+        set => SetString(KeyEnabledRollerPatterns, string.Join('\0', value));
+    }
+
+    public HashSet<string> EnabledProfileTemplates
+    {
+        set => SetString(KeyEnabledProfileTemplates, string.Join('\0', value));
+    }
+
+    public HashSet<string> EnabledCrossSectionTemplates
+    {
+        set => SetString(KeyEnabledCrossSectionTemplates, string.Join('\0', value));
+    }
+
+    public string AcceptedEulaVersion
+    {
+        set => SetString(KeyAcceptedEulaVersion, value);
+    }
+
+    public string AcceptedEulaTimestamp
+    {
+        set => SetString(KeyAcceptedEulaTimestamp, value);
+    }
+
+    public string AcceptedEulaAppVersion
+    {
+        set => SetString(KeyAcceptedEulaAppVersion, value);
+    }
+
+    /// <summary>
+    /// Writes all three keys directly without raising Changed, and persists once at the end.
+    /// </summary>
+    public void RecordEulaAcceptance(string eulaVersion, string appVersion)
+    {
+        _memStore[KeyAcceptedEulaVersion] = eulaVersion;
+        // Round-trip "O" format keeps the UTC offset and full precision.
+        _memStore[KeyAcceptedEulaTimestamp] = DateTimeOffset.UtcNow.ToString("O");
+        _memStore[KeyAcceptedEulaAppVersion] = appVersion;
+
+        try
+        {
+            // Failure is reported, but acceptance stays in memory for the rest of the session.
+            SaveToFileQuietly();
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine($"[AppSettingsService] Failed to persist EULA acceptance: {ex.Message}. Kept in memory for this session only.");
+        }
+    }
+
+    public bool DemoMode
+    {
+        set => _demoMode = value;
+    }
+
+    /// <summary>
+    /// Unboxing casts throw if a key was never set or holds another type, so every default key must
+    /// be populated first.
+    /// </summary>
+    public void ApplyDefaultsToNewModel(CeramicModel model)
+    {
+        model.HeightMm = (double)_memStore[KeyDefaultHeightMm];
+        model.DiameterMm = (double)_memStore[KeyDefaultDiameterMm];
+        model.WallThicknessMm = (double)_memStore[KeyDefaultWallThickness];
+        model.BottomThicknessMm = (double)_memStore[KeyDefaultBottomThickness];
+        model.ClosedSolid = (bool)_memStore[KeyDefaultClosedSolid];
+        model.OpenTop = (bool)_memStore[KeyDefaultOpenTop];
+        model.PrinterPreset = PrinterPresetExtensions.FromStorageValue((string)_memStore[KeyDefaultPrinterPreset]);
+        // The preset is applied after the size fields, so preset values may override them.
+        model.ApplyPrinterPreset();
+        string colorHex = (string)_memStore[KeyDefaultSurfaceColor];
+        // Derive the front end from the back-end value, never the reverse.
+        model.Rgb = ColorConversions.FrontFromBack(model.LMaterial, colorHex);
+    }
+
+    /// <summary>
+    /// Every set writes to memory, raises Changed, then saves the whole file unless told not to.
+    /// </summary>
+    private void SetString(string key, string value, bool persistFile = true)
+    {
+        _memStore[key] = value;
+        Changed?.Invoke();
+        if (persistFile)
+            SaveToFileQuietly();
+    }
+
+    private void SetDouble(string key, double value, bool persistFile = true)
+    {
+        _memStore[key] = value;
+        Changed?.Invoke();
+        if (persistFile)
+            SaveToFileQuietly();
+    }
+
+    private void SetBool(string key, bool value, bool persistFile = true)
+    {
+        _memStore[key] = value;
+        Changed?.Invoke();
+        if (persistFile)
+            SaveToFileQuietly();
+    }
+}
