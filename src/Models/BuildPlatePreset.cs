@@ -28,12 +28,12 @@ public static class BuildPlatePresets
     /// </summary>
     public static readonly IReadOnlyList<BuildPlatePreset> All = new List<BuildPlatePreset>
     {
-        new("x1c", "Bambu Lab", "X1 Carbon", BuildPlateShape.Rectangular, 256.0, 256.0, 256.0, 256.0, PrinterFamily.BambuLab),
-        new("p1s", "Bambu Lab", "P1S", BuildPlateShape.Rectangular, 256.0, 256.0, 256.0, 256.0, PrinterFamily.BambuLab),
-        new("ender", "Creality", "Ender-3 / Ender-5", BuildPlateShape.Rectangular, 220.0, 220.0, 220.0, 250.0, PrinterFamily.Creality),
-        new("kobra", "Anycubic", "Kobra", BuildPlateShape.Rectangular, 250.0, 220.0, 250.0, 250.0, PrinterFamily.Anycubic),
-        new("prusamini", "Prusa Research", "Mini / Mini+", BuildPlateShape.Rectangular, 180.0, 180.0, 180.0, 180.0, PrinterFamily.PrusaClassic),
-        new("prusamk45", "Prusa Research", "MK4 / MK4S", BuildPlateShape.Rectangular, 255.0, 210.0, 255.0, 220.0, PrinterFamily.PrusaClassic),
+        new("x1c", "Bambu Lab", "X1 Carbon", BuildPlateShape.Rectangle, 256.0, 256.0, 256.0, 256.0, PrinterFamily.BambuLab),
+        new("p1s", "Bambu Lab", "P1S", BuildPlateShape.Rectangle, 256.0, 256.0, 256.0, 256.0, PrinterFamily.BambuLab),
+        new("ender", "Creality", "Ender-3 / Ender-5", BuildPlateShape.Rectangle, 220.0, 220.0, 220.0, 250.0, PrinterFamily.Creality),
+        new("kobra", "Anycubic", "Kobra", BuildPlateShape.Rectangle, 250.0, 220.0, 250.0, 250.0, PrinterFamily.Anycubic),
+        new("prusamini", "Prusa Research", "Mini / Mini+", BuildPlateShape.Rectangle, 180.0, 180.0, 180.0, 180.0, PrinterFamily.PrusaClassic),
+        new("prusamk45", "Prusa Research", "MK4 / MK4S", BuildPlateShape.Rectangle, 255.0, 210.0, 255.0, 220.0, PrinterFamily.PrusaClassic),
         new("bot16", "Delta printer (3D Printer Bot)", "16—mini", BuildPlateShape.Round, 150.0, 150.0, 150.0, 150.0, PrinterFamily.Flashforge),
     };
 

@@ -17,7 +17,7 @@ namespace DigitalClay3D.Models
 
         // Modeling parameters
         public ModelingMode Mode { get; set; } = ModelingMode.Revolution;
-        public LoftingMode LoftingMode { get; set; } = LoftingMode.Linear;
+        public LoftingMode LoftingMode { get; set; } = LoftingMode.SingleObject;
         public double LoftSmoothness { get; set; } = 2.5;
         /// <summary>
         /// Height and Diameter are stored in centimetres, and scale factors multiply these base
@@ -79,6 +79,52 @@ namespace DigitalClay3D.Models
         public BuildPlate BuildPlate { get; set; } = new BuildPlate();
 
         public VisualizationMode ViewMode { get; set; } = VisualizationMode.Baseline;
+
+        // Millimetre views of the centimetre sizes above.
+        public double HeightMm { get => Height * 10; set => Height = value / 10; }
+        public double DiameterMm { get => Diameter * 10; set => Diameter = value / 10; }
+        public double WallThicknessMm { get => WallThickness * 10; set => WallThickness = value / 10; }
+        public double BottomThicknessMm { get => BottomThickness * 10; set => BottomThickness = value / 10; }
+
+        // Allowed ranges, in millimetres, for imported sizes.
+        public const double HeightMinMm = 10, HeightMaxMm = 400;
+        public const double RadiusMinMm = 10, RadiusMaxMm = 300;
+        public const double LaunchHeightMinMm = 0, LaunchHeightMaxMm = 20;
+
+        /// <summary>
+        /// Nozzle height above the bed for the first layer, in millimetres.
+        /// </summary>
+        public double LaunchHeightMm { get; set; } = 0.2;
+
+        /// <summary>
+        /// The printer this design targets: one entry of the build-plate catalog.
+        /// </summary>
+        public BuildPlatePreset PrinterPreset { get; set; } = BuildPlatePresets.All[0];
+
+        /// <summary>
+        /// Snaps the build plate to the printer preset and keeps the vessel inside its volume.
+        /// </summary>
+        public void ApplyPrinterPreset()
+        {
+            BuildPlatePresets.ApplyTo(BuildPlate, PrinterPreset);
+            HeightMm = Math.Min(HeightMm, PrinterPreset.HeightMm);
+            DiameterMm = Math.Min(DiameterMm, PrinterPreset.Shape == BuildPlateShape.Round
+                ? PrinterPreset.DiameterMm
+                : Math.Min(PrinterPreset.WidthMm, PrinterPreset.DepthMm));
+        }
+
+        // Surface colour: the back-end material value and the front-end colour derived from it.
+        public LMaterial? LMaterial { get; set; }
+        public Rgb? Rgb { get; set; }
+
+        public double Metallic { get; set; } = 0.0;
+        public double Roughness { get; set; } = 0.8;
+        public double BumpStrength { get; set; } = 1.0;
+
+        /// <summary>
+        /// Library category; null or empty means uncategorized.
+        /// </summary>
+        public string? TemplateCategory { get; set; }
 
         /// <summary>
         /// Null until an analysis has been stored for this model.

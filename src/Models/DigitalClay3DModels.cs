@@ -62,7 +62,7 @@ namespace DigitalClay3D.Models
 
     // ── Blade tool ───────────────────────────────────────────────────────────
 
-    public enum BladeOrientation { Curved, Straight, FinePoint }
+    public enum BladeOrientation { Curved, Straight, FinePoint, Horizontal, Angled }
 
     // ── Draw-tool falloff profiles ────────────────────────────────────────────
 
@@ -102,4 +102,64 @@ namespace DigitalClay3D.Models
         Horizontal,
         Vertical
     }
+
+    // ── Printability ─────────────────────────────────────────────────────────
+
+    public enum PrinterFamily
+    {
+        Unknown,
+        BambuLab,
+        Creality,
+        Anycubic,
+        PrusaClassic,
+        Flashforge,
+        ThresholdFlow,
+        DuctileFormComplex,
+        DuctileFormSimple,
+        BrittleFormComplex,
+        BrittleFormSimple,
+        SqueezeVolume
+    }
+
+    public enum WarningSeverity { Warning, Blocked }
+
+    // ── Profile and view ─────────────────────────────────────────────────────
+
+    public enum ProfileMode { Line }
+
+    public enum PointInterpolation { CatmullRom }
+
+    public enum VisualizationMode { Baseline, Flat }
+
+    public enum PrinterArchitecture { BedSlinger }
+
+    // ── Pottery marks ────────────────────────────────────────────────────────
+
+    public enum PotteryMarkType { Relief }
+
+    public enum PotteryToolShape { Circle, Round }
+
+    public enum PunchPattern { Single, None }
+
+    // ── Texture ──────────────────────────────────────────────────────────────
+
+    public enum TextureDimension { None }
+
+    public enum Texture1DType { SmoothSymmetric, MultiplyPeak, GlazePeak, GlazeWave }
+
+    public enum Texture2DType { Contour, FineDiagonal, Diagonal, Horizontal, Vertical, Checkerboard, XMesh, CrossSectional, Islands }
+
+    // ── Surface effects ──────────────────────────────────────────────────────
+
+    public enum SurfaceEffectType { GentleWaves }
+
+    public enum VoronoiUnhollowArea { None }
+
+    public enum VoronoiCellShape { Round }
+
+    public enum VoronoiSeedPattern { Random }
+
+    public enum VoronoiCarveCurve { Straight }
+
+    public enum TruchetCutShape { None }
 }

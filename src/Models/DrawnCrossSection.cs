@@ -11,7 +11,7 @@ public class DrawnCrossSection
     public double HeightRatio { get; set; } = 1.0;
 
     /// How to fill the cross-section at each height level.
-    public DrawMode Mode { get; set; } = DrawMode.FreeForm;
+    public DrawMode Mode { get; set; } = DrawMode.Free;
 
     /// Shape style preset for the cross-section outline.
     public DrawShapeStyle Style { get; set; } = DrawShapeStyle.Smooth;
@@ -58,7 +58,7 @@ public class LoftPrimitive
     /// CenterX and CenterZ are normalized to the model, while Width and Height are in model units,
     /// so the two scales differ.
     /// </summary>
-    public LoftPrimitiveShape Shape { get; set; } = LoftPrimitiveShape.Ellipse;
+    public LoftPrimitiveShape Shape { get; set; } = LoftPrimitiveShape.Round;
 
     /// Center X: 0 = model axis, 1 = model edge (dummy range 0-1).
     public double CenterX { get; set; } = 0.5;

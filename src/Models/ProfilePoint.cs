@@ -16,22 +16,26 @@ public class ProfilePoint
 
     public double X
     {
+        get => _x;
         // Exact double comparison: only a bit-identical value skips the assignment.
         set { if (_x == value) return; _x = value; }
     }
 
     public double Y
     {
+        get => _y;
         set { if (_y == value) return; _y = value; }
     }
 
     public bool IsSelected
     {
+        get => _isSelected;
         set { if (_isSelected == value) return; _isSelected = value; }
     }
 
     public PointInterpolation Interpolation
     {
+        get => _interpolation;
         // Assigning the current mode is a no-op, like the other setters.
         set { if (_interpolation == value) return; _interpolation = value; }
     }

@@ -22,7 +22,7 @@ namespace DigitalClay3D.Models
         /// <summary>
         /// Direction selects the axis a 2D pattern runs along; the 1D settings do not use it.
         /// </summary>
-        public PatternDirection Direction { get; set; } = PatternDirection.AlongX;
+        public PatternDirection Direction { get; set; } = PatternDirection.Horizontal;
 
         // 通用参数
         public double TextureAmplitude { get; set; } = 2.5;   // 纹理振幅（mm）
@@ -90,7 +90,7 @@ namespace DigitalClay3D.Models
 
         public bool CrossArrangement { get; set; } = false;     // 交叉排列（波浪类型）
 
-        public ContourDesignType ContourDesign { get; set; } = ContourDesignType.BpSmooth;
+        public ContourDesignType ContourDesign { get; set; } = ContourDesignType.Origin;
 
         /// <summary>
         /// 左边界（mm）：0 = 板材最左端。
