@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui;
 using Microsoft.AspNetCore.Components.WebView;
 using Microsoft.AspNetCore.Components.WebView.Maui;
 using System;
@@ -45,6 +44,25 @@ public partial class App
     }
 
     #endregion
+
+    #region Overrides
+
+    protected override Window CreateWindow(IActivationState? activationState)
+    {
+        var blazorWebView = new BlazorWebView { HostPage = "wwwroot/index.html" };
+        blazorWebView.RootComponents.Add(new RootComponent
+        {
+            Selector = "#app",
+            ComponentType = typeof(Components.Layout.MainLayout)
+        });
+
+        var window = new Window(new ContentPage { Content = blazorWebView });
+        RestoreWindowState(window);
+        window.SizeChanged += (_, _) => SaveNow(window);
+        return window;
+    }
+
+    #endregion
     
     #region Private methods
 
@@ -82,6 +100,22 @@ public partial class App
         window.Y        = LaunchY;
     }
     
+    private static void OnFirstSizeChanged(object? sender, EventArgs e)
+    {
+        var window = (Window)sender!;
+        window.SizeChanged -= OnFirstSizeChanged;
+
+        // Read all four first: setting the size raises SizeChanged, which saves the frame so far.
+        double x = Preferences.Get(PrefKeyX, LaunchX);
+        double y = Preferences.Get(PrefKeyY, LaunchY);
+        double w = Preferences.Get(PrefKeyW, LaunchWidth);
+        double h = Preferences.Get(PrefKeyH, LaunchHeight);
+        window.X      = x;
+        window.Y      = y;
+        window.Width  = w;
+        window.Height = h;
+    }
+
     private static void SaveNow(Window window)
     {
         double rawX = window.X;

@@ -1,5 +1,4 @@
 using UIKit;
-using ObjCRuntime;
 
 namespace DigitalClay3D;
 

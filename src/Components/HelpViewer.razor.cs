@@ -5,10 +5,10 @@ using Microsoft.JSInterop;
 namespace DigitalClay3D.Components;
 
 /// <summary>
-/// Themed in-app overlay that renders the official, offline documentation. Reads the embedded HELP_MANUAL.md
-/// via <see cref="DocumentationService"/>, converts it to sanitized HTML on the fly, and splits the document
-/// by its H2 (##) headings to generate a clickable chapter index in the sidebar. All styling reuses tokens.css
-/// + app.css HelpView rules so it matches every other modal in the app.
+/// Themed in-app overlay that renders the official, offline documentation. Loads each chapter's help/{slug}.md
+/// via <see cref="DocumentationService"/>, converts it to sanitized HTML on the fly, and lists
+/// <see cref="DocumentationService.Chapters"/> as a clickable chapter index in the sidebar. All styling reuses
+/// the app.css help viewer rules so it matches every other modal in the app.
 /// </summary>
 public partial class HelpViewer : IDisposable
 {
@@ -43,7 +43,7 @@ public partial class HelpViewer : IDisposable
             // load of the first chapter.
             if (_activeSlug == null && !_isLoading) // Load default chapter on open for ease of use
             {
-                var firstChapter = Docs.Split().FirstOrDefault();
+                var firstChapter = DocumentationService.Chapters.FirstOrDefault();
                 if (firstChapter != null)
                 {
                     await SelectChapter(firstChapter);
@@ -69,7 +69,8 @@ public partial class HelpViewer : IDisposable
         try
         {
             // Conversion runs off the render thread so a long chapter does not stall the UI.
-            _html = await Task.Run(() => DocumentationService.MarkdownToHtml(c.Markdown));
+            var markdown = await Docs.GetMarkdownAsync(c.Slug);
+            _html = await Task.Run(() => DocumentationService.MarkdownToHtml(markdown));
         }
         catch
         {

@@ -11,7 +11,7 @@ namespace DigitalClay3D.Components;
 /// Editor for one layer's primitives. A drag is active only while draggingIndex &gt;= 0 and
 /// dragKind is not None; both are set together when a resize starts.
 /// </summary>
-public class MultiObjectLayerEditor : ComponentBase
+public partial class MultiObjectLayerEditor : ComponentBase
 {
     // The authoring canvas is a fixed 360x360 pixel viewBox.
     private const double ViewSize = 360;
@@ -34,7 +34,7 @@ public class MultiObjectLayerEditor : ComponentBase
     private int SelectedIndex { set { selectedIndex = value; } }
     private static double LayerToCanvasScale { get; }
 
-    private void OnCanvasMove(PointerEventArgs e)
+    private void OnCanvasMove(Microsoft.AspNetCore.Components.Web.PointerEventArgs e)
     {
         if (draggingIndex < 0 || dragKind == DragKind.None) return;
         var pt = AddPatternModal.Vm.LayerClientToSketch(e.ClientX, e.ClientY, rectLeft, rectTop, rectWidth, rectHeight);
@@ -45,12 +45,12 @@ public class MultiObjectLayerEditor : ComponentBase
                 // Move clamps the primitive's position into the sketch rectangle. When the sketch
                 // has no width (or height), that axis is left where it was instead of clamping
                 // into an empty range.
-                p.Position.X = Layer.Sketch.Width > 0 ? Math.Clamp(pt.X - dragOffsetX, Layer.Sketch.X, Layer.Sketch.X + Layer.Sketch.Width) : p.Position.X;
-                p.Position.Z = Layer.Sketch.Height > 0 ? Math.Clamp(pt.Z - dragOffsetZ, Layer.Sketch.Y, Layer.Sketch.Y + Layer.Sketch.Height) : p.Position.Z;
+                p.CenterX = Layer.Sketch.Width > 0 ? Math.Clamp(pt.X - dragOffsetX, Layer.Sketch.X, Layer.Sketch.X + Layer.Sketch.Width) : p.CenterX;
+                p.CenterZ = Layer.Sketch.Height > 0 ? Math.Clamp(pt.Z - dragOffsetZ, Layer.Sketch.Y, Layer.Sketch.Y + Layer.Sketch.Height) : p.CenterZ;
                 break;
             case DragKind.ResizeNE: case DragKind.ResizeNW: case DragKind.ResizeSE: case DragKind.ResizeSW:
             {
-                var shape = p.Shape;
+                var shape = p;
                 // Each axis can shrink by at most half its current size per pointer event. For
                 // example, a width of 40 can drop no lower than 20 on this move.
                 double halfExtent = shape.Width / 2;
@@ -71,16 +71,13 @@ public class MultiObjectLayerEditor : ComponentBase
                 // larger than the sketch area.
                 shape.Width = Math.Clamp(shape.Width, 0, Layer.Sketch.Width);
                 shape.Height = Math.Clamp(shape.Height, 0, Layer.Sketch.Height);
-                // Shape is written back after editing, so a copied value would still update the
-                // primitive.
-                p.Shape = shape;
                 break;
             }
         }
         StateHasChanged();
     }
 
-    private async Task BeginResize(int index, ResizeCorner corner, PointerEventArgs e)
+    private async Task BeginResize(int index, ResizeCorner corner, Microsoft.AspNetCore.Components.Web.PointerEventArgs e)
     {
         SelectedIndex = index;
         draggingIndex = index;
@@ -91,7 +88,7 @@ public class MultiObjectLayerEditor : ComponentBase
             ResizeCorner.SE => DragKind.ResizeSE,
             _ => DragKind.ResizeSW
         };
-        var shape = Layer.Primitives[index].Shape;
+        var shape = Layer.Primitives[index];
         dragStartW = shape.Width; dragStartH = shape.Height;
         // The pointer is converted using the rect cached from an earlier call; the fresh rect
         // below only applies to later moves.
@@ -101,4 +98,48 @@ public class MultiObjectLayerEditor : ComponentBase
         var rect = await JS.InvokeAsync<double[]>("layerCanvasBinder.getRect", svgElementId);
         rectLeft = rect[0]; rectTop = rect[1]; rectWidth = rect[2]; rectHeight = rect[3]; rectCached = true;
     }
+
+    // Caches the rect on first render too, so the first resize converts its start point through it.
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (firstRender) await CacheRect();
+    }
+
+    private async Task CacheRect()
+    {
+        var rect = await JS.InvokeAsync<double[]>("layerCanvasBinder.getRect", svgElementId);
+        rectLeft = rect[0]; rectTop = rect[1]; rectWidth = rect[2]; rectHeight = rect[3]; rectCached = true;
+    }
+
+    private async Task BeginMove(int index, Microsoft.AspNetCore.Components.Web.PointerEventArgs e)
+    {
+        SelectedIndex = index;
+        await CacheRect();
+        // The grab offset keeps the primitive's centre where it was relative to the pointer.
+        var pt = AddPatternModal.Vm.LayerClientToSketch(e.ClientX, e.ClientY, rectLeft, rectTop, rectWidth, rectHeight);
+        dragOffsetX = pt.X - Layer.Primitives[index].CenterX;
+        dragOffsetZ = pt.Z - Layer.Primitives[index].CenterZ;
+        draggingIndex = index;
+        dragKind = DragKind.Move;
+    }
+
+    private async Task EndDrag()
+    {
+        if (dragKind == DragKind.None) return;
+        draggingIndex = -1;
+        dragKind = DragKind.None;
+        await OnChanged.InvokeAsync();
+    }
+
+    private async Task AddPrimitive()
+    {
+        if (Layer.Primitives.Count >= LoftPrimitive.MaxPerLayer) return;
+        Layer.Primitives.Add(new LoftPrimitive());
+        SelectedIndex = Layer.Primitives.Count - 1;
+        await OnChanged.InvokeAsync();
+    }
+
+    // Sketch coordinates to viewBox pixels: the 0-1 square fills the canvas, Z pointing up.
+    private static double Px(double x) => x * ViewSize;
+    private static double Py(double z) => (1 - z) * ViewSize;
 }

@@ -9,7 +9,7 @@ namespace DigitalClay3D.Components;
 /// Read-only render of a layer's background pattern onto a canvas. The pattern is drawn at a
 /// fixed size and only repainted when its settings change.
 /// </summary>
-public class PatternPreview : ComponentBase
+public partial class PatternPreview : ComponentBase
 {
     /// <summary>Exactly one of these is set -- they target different background kinds (1D
     /// vs. 2D) and aren't interchangeable.</summary>

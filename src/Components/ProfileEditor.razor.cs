@@ -73,9 +73,9 @@ public partial class ProfileEditor : ComponentBase, IDisposable
     private double rectHeight;
     private bool rectCached;
 
-    private readonly string svgElementId;
+    private readonly string svgElementId = "profile-canvas-" + Guid.NewGuid().ToString("N");
 
-    private int draggingIndex;
+    private int draggingIndex = -1;
     private double dragOffsetX;
     private double dragOffsetY;
 
@@ -119,6 +119,97 @@ public partial class ProfileEditor : ComponentBase, IDisposable
         // it at -1.
         if (SelectedIndex >= Points.Count)
             SelectedIndex = Points.Count - 1;
+    }
+
+    // Shown under the canvas; recomputed after every edit.
+    private double profileHeightMm;
+    private double widestDiameterMm;
+
+    private void ComputeDerivedMetrics()
+    {
+        profileHeightMm = Points.Count == 0 ? 0 : Points.Max(p => p.Y) - Points.Min(p => p.Y);
+        widestDiameterMm = Points.Count == 0 ? 0 : 2 * Points.Max(p => p.X);
+    }
+
+    protected override void OnParametersSet() => ComputeDerivedMetrics();
+
+    // mm to viewBox pixels: the canvas spans the model's diameter about the centreline and its
+    // height up from the bottom edge.
+    private double ToSvgX(double mm) => LeftPad + CanvasW / 2 + mm * CanvasW / ModelDiameterMm;
+    private double ToSvgY(double mm) => TopPad + CanvasH - mm * CanvasH / ModelHeightMm;
+
+    private async Task<(double X, double Y)> ClientToMm(double clientX, double clientY)
+    {
+        if (!rectCached && JS is not null)
+        {
+            var rect = await JS.InvokeAsync<double[]>("layerCanvasBinder.getRect", svgElementId);
+            rectLeft = rect[0]; rectTop = rect[1]; rectWidth = rect[2]; rectHeight = rect[3]; rectCached = true;
+        }
+        double sx = (clientX - rectLeft) * ViewW / rectWidth;
+        double sy = (clientY - rectTop) * ViewH / rectHeight;
+        return ((sx - LeftPad - CanvasW / 2) * ModelDiameterMm / CanvasW, (TopPad + CanvasH - sy) * ModelHeightMm / CanvasH);
+    }
+
+    private async Task OnHandleDown(int index, Microsoft.AspNetCore.Components.Web.PointerEventArgs e)
+    {
+        rectCached = false; // the editor may have moved since the last drag
+        var (mx, my) = await ClientToMm(e.ClientX, e.ClientY);
+        PushUndo($"Move point {index + 1}");
+        // The drag edits a copy, so the snapshot just pushed keeps the point where it was.
+        var old = Points[index];
+        var p = Points[index] = new ProfilePoint { X = old.X, Y = old.Y, Interpolation = old.Interpolation };
+        SelectedIndex = index;
+        draggingIndex = index;
+        dragOffsetX = p.X - mx;
+        dragOffsetY = p.Y - my;
+    }
+
+    private async Task OnPointerMove(Microsoft.AspNetCore.Components.Web.PointerEventArgs e)
+    {
+        if (draggingIndex < 0) return;
+        var (mx, my) = await ClientToMm(e.ClientX, e.ClientY);
+        var p = Points[draggingIndex];
+        p.X = Math.Clamp(mx + dragOffsetX, 0, ModelDiameterMm / 2);
+        p.Y = Math.Clamp(my + dragOffsetY, 0, ModelHeightMm);
+        ComputeDerivedMetrics();
+        await OnChanged.InvokeAsync();
+    }
+
+    private void OnPointerUp() => draggingIndex = -1;
+
+    private async Task OnCanvasClick(MouseEventArgs e)
+    {
+        if (!_addMode) return;
+        rectCached = false;
+        var (mx, my) = await ClientToMm(e.ClientX, e.ClientY);
+        PushUndo("Add point");
+        var p = new ProfilePoint { X = Math.Clamp(Math.Abs(mx), 0, ModelDiameterMm / 2), Y = Math.Clamp(my, 0, ModelHeightMm) };
+        // Kept in height order, bottom to top.
+        int at = Points.FindIndex(q => q.Y > p.Y);
+        Points.Insert(at < 0 ? Points.Count : at, p);
+        SelectedIndex = Points.IndexOf(p);
+        ComputeDerivedMetrics();
+        await OnChanged.InvokeAsync();
+    }
+
+    private async Task Undo()
+    {
+        if (_undoStack.Count == 0) return;
+        var entry = _undoStack[^1];
+        _undoStack.RemoveAt(_undoStack.Count - 1);
+        _redoStack.Add(new HistoryEntry(entry.Label, new List<ProfilePoint>(Points)));
+        ApplyState(entry.State);
+        await OnChanged.InvokeAsync();
+    }
+
+    private async Task Redo()
+    {
+        if (_redoStack.Count == 0) return;
+        var entry = _redoStack[^1];
+        _redoStack.RemoveAt(_redoStack.Count - 1);
+        _undoStack.Add(new HistoryEntry(entry.Label, new List<ProfilePoint>(Points)));
+        ApplyState(entry.State);
+        await OnChanged.InvokeAsync();
     }
 
     public void Dispose()

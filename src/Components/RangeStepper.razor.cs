@@ -2,7 +2,7 @@ using Microsoft.AspNetCore.Components;
 
 namespace DigitalClay3D.Components;
 
-public class RangeStepper : ComponentBase
+public partial class RangeStepper : ComponentBase
 {
     [Parameter] public double Value { set => _value = value; }
     [Parameter] public EventCallback<double> ValueChanged { set => _valueChanged = value; }

@@ -24,7 +24,7 @@ namespace DigitalClay3D.Components
     public EventCallback<(bool Collapsed, double WidthPct)> OnLayoutChanged { set { _onLayoutChanged = value; } }
 
     // ── Left rail categories ──
-    private static readonly string[] NodeCategories = new[] { "Generators", "Math", "Channel", "Pattern", "Inputs" };
+    private static readonly string[] NodeCategories = new[] { "Source", "Combine", "Transform", "Curve" };
 
     private EditorGraph _graph = new EditorGraph();
     private string _selectedNodeId = null;
@@ -76,6 +76,7 @@ namespace DigitalClay3D.Components
       // Clamps the split pane to between 15% and 85% of the width, so a drag reported from script
       // can never collapse or fill the view; e.g. 92 becomes 85, 10 becomes 15.
       _splitWidthPct = Math.Max(15, Math.Min(85, pct));
+      _ = _onLayoutChanged.InvokeAsync((_mode == Mode.Split, _splitWidthPct));
       StateHasChanged();
     }
 
@@ -89,6 +90,28 @@ namespace DigitalClay3D.Components
     protected override void OnInitialized()
     {
       _selfRef = DotNetObjectReference.Create(this);
+      _graph = EditorGraph.FromJson(_initialJson);
+    }
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+      // Lets a drag of the split edge report the new width through SetSplitWidthPct.
+      if (!firstRender) return;
+      await _js.InvokeVoidAsync("TextureGraphEditor.attach", _selfRef, svgElementId);
+      // The host learns the layout the editor opens in.
+      await _onLayoutChanged.InvokeAsync((_mode == Mode.Split, _splitWidthPct));
+    }
+
+    private (double X, double Y) ScreenToContent(double clientX, double clientY)
+      => ((clientX - _rectLeft - _panX) / _zoom, (clientY - _rectTop - _panY) / _zoom);
+
+    // Reads the SVG's screen bounds once per gesture; ScreenToContent measures from them.
+    private async Task CacheRect()
+    {
+      if (_rectCached) return;
+      var r = await _js.InvokeAsync<double[]>("TextureGraphEditor.rect", svgElementId);
+      if (r is { Length: 4 }) (_rectLeft, _rectTop, _rectWidth, _rectHeight) = (r[0], r[1], r[2], r[3]);
+      _rectCached = true;
     }
 
     // ── Mouse move / up (node drag + pan) ──
@@ -97,7 +120,7 @@ namespace DigitalClay3D.Components
     {
       if (_draggingNode)
       {
-        if (_dragNodeId != null && _graph.Nodes.TryGetValue(_dragNodeId, out var n))
+        if (_dragNodeId != null && _graph.Nodes.Find(x => x.Id == _dragNodeId) is { } n)
         {
           // Convert screen mouse → content coords: un-apply pan offset and divide by zoom
           var (cx, cy) = ScreenToContent(e.ClientX, e.ClientY);
@@ -119,14 +142,16 @@ namespace DigitalClay3D.Components
       }
     }
 
-    private void OnMouseUp(MouseEventArgs e)
+    private async Task OnMouseUp(MouseEventArgs e)
     {
+      var dragged = _draggingNode;
       _draggingNode = false;
       _dragNodeId = null;
       _panning = false;
       // Invalidates the cached SVG bounds after a drag, pan or zoom so the next screen-to-content
       // conversion re-reads them.
       _rectCached = false;
+      if (dragged) await LivePreview();
     }
 
     // ── Zoom ──
@@ -145,6 +170,63 @@ namespace DigitalClay3D.Components
     // ── Wiring ──
 
     private void OnCanvasClick() { _pendingWire = null; _selectedNodeId = null; }
+
+    private async Task OnInputSocketClick(EditorNode n, string socket)
+    {
+      if (string.IsNullOrEmpty(_pendingWire) || _pendingWire == n.Id) return;
+      n.Connections[TextureGraphIo.SockHex(socket)] = _pendingWire;
+      _pendingWire = null;
+      await LivePreview();
+    }
+
+    private async Task OnNodeMouseDown(MouseEventArgs e, EditorNode n)
+    {
+      await CacheRect();
+      var (cx, cy) = ScreenToContent(e.ClientX, e.ClientY);
+      (_draggingNode, _dragNodeId, _dragOffsetX, _dragOffsetY, _selectedNodeId) = (true, n.Id, cx - n.X, cy - n.Y, n.Id);
+    }
+
+    private async Task OnCanvasMouseDown(MouseEventArgs e)
+    {
+      await CacheRect();
+      (_panning, _panMoved, _panStartX, _panStartY, _panStartPanX, _panStartPanY) = (true, false, e.ClientX, e.ClientY, _panX, _panY);
+    }
+
+    // ── Editing ──
+
+    private async Task AddNode(NodeTypeDef def)
+    {
+      var n = new EditorNode { Id = $"n{Guid.NewGuid():N}"[..9], TypeKey = def.Key, X = (40 - _panX) / _zoom, Y = (40 - _panY) / _zoom + 30 * (_graph.Nodes.Count % 8) };
+      foreach (var p in def.Numbers) n.Numbers[p.Key] = new NodeNumber { Value = p.Default };
+      foreach (var c in def.Choices) n.Choices[c.Key] = c.Default;
+      _graph.Nodes.Add(n);
+      if (_graph.Nodes.Count == 1) _graph.RootNodeId = n.Id;
+      _selectedNodeId = n.Id;
+      await LivePreview();
+    }
+
+    private async Task SetNumber(EditorNode n, string key, object? value)
+    {
+      if (!double.TryParse(value?.ToString(), System.Globalization.CultureInfo.InvariantCulture, out var v)) return;
+      n.Numbers[key] = new NodeNumber { Value = v };
+      await LivePreview();
+    }
+
+    private async Task SetChoice(EditorNode n, string key, object? value) { n.Choices[key] = value?.ToString() ?? ""; await LivePreview(); }
+
+    private async Task SetRoot(EditorNode n) { _graph.RootNodeId = n.Id; await LivePreview(); }
+
+    private Task LivePreview() => _onLivePreview.InvokeAsync(_graph.ToJson());
+
+    private Task OnDone() => _onComplete.InvokeAsync(_graph.ToJson());
+
+    private Task OnCancel() => _onCanceled.InvokeAsync();
+
+    private Task SetMode(Mode mode)
+    {
+      _mode = mode;
+      return _onLayoutChanged.InvokeAsync((_mode == Mode.Split, _splitWidthPct));
+    }
 
     private void OnOutputSocketClick(EditorNode n)
     {

@@ -24,11 +24,19 @@ public class AnalysisResult
 /// </summary>
 public class AnalysisWarning
 {
+    /// <summary>
+    /// Short name of the check that raised the warning.
+    /// </summary>
+    public string NodeName { get; set; } = "";
     public string Message { get; set; } = "";
     /// <summary>
-    /// HeightPosition places the warning along the model's height.
+    /// HeightPosition places the warning along the model's height, as a share of it (0 foot, 1 rim).
     /// </summary>
     public double HeightPosition { get; set; }
     public WarningSeverity Severity { get; set; } = WarningSeverity.Warning;
     public PrinterFamily TargetFamily { get; set; }
+    /// <summary>
+    /// Percent of the stability score this warning takes off.
+    /// </summary>
+    public double DeductPerPercent { get; set; }
 }

@@ -130,5 +130,17 @@ namespace DigitalClay3D.Models
         /// Null until an analysis has been stored for this model.
         /// </summary>
         public AnalysisResult? LastAnalysis { get; set; }
+
+        /// <summary>
+        /// Profiles the analysis reads, first non-null wins. ShapeProfile is RevolutionProfile itself in
+        /// world units (one unit = RadiusMaxMm, so radii run 0..MaxRadius); Thrown and BlownObject are
+        /// other outlines that, when set, take its place. UPoints is RevolutionProfile in millimetres.
+        /// </summary>
+        [System.Text.Json.Serialization.JsonIgnore] public AxialRevolveProfile? Thrown { get; set; }
+        [System.Text.Json.Serialization.JsonIgnore] public AxialRevolveProfile? ShapeProfile
+            => Mode == ModelingMode.Revolution ? new AxialRevolveProfile(RevolutionProfile) : null;
+        [System.Text.Json.Serialization.JsonIgnore] public AxialRevolveProfile? BlownObject { get; set; }
+        [System.Text.Json.Serialization.JsonIgnore] public List<ProfilePoint> UPoints => RevolutionProfile;
+        public const double MaxRadius = 1.0;
     }
 }

@@ -24,6 +24,9 @@ public class DrawnCrossSection
     /// an area where this cross-section's treatment applies (overriding shape steps).
     public List<LoftPrimitive> Primitives { get; set; } = [];
 
+    /// The area the primitives live in, in their coordinates (X and Y are its lower corner).
+    public LayerSketch Sketch { get; set; } = new();
+
     // =========================================================================
     // Height-axis scaling (user-targeted additive scale, default 1.0)
     // =========================================================================
@@ -35,6 +38,17 @@ public class DrawnCrossSection
     /// over their height range via additive blending in HollowGenerator.
     /// </summary>
     public double Scale { get; set; } = 1.0;
+}
+
+/// <summary>
+/// A rectangle in primitive coordinates; by default the whole 0-1 square.
+/// </summary>
+public class LayerSketch
+{
+    public double X { get; set; }
+    public double Y { get; set; }
+    public double Width { get; set; } = 1;
+    public double Height { get; set; } = 1;
 }
 
 /// <summary>

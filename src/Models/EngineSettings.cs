@@ -28,6 +28,12 @@ public class PrinterConfig
     /// </summary>
     public string HeadGCode { get; set; } = "";
     public string EndGCode { get; set; } = "";
+
+    /// <summary>
+    /// Null until a printer with a known maker is chosen; readers fall back to DefaultManufacturer.
+    /// </summary>
+    public string? Manufacturer { get; set; }
+    public const string DefaultManufacturer = "FlashForge";
 }
 
 /// <summary>

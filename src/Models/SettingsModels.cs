@@ -169,6 +169,30 @@ namespace DigitalClay3D.Models
         /// The graph is kept as a raw JSON string; null means no user graph.
         /// </summary>
         public string? UserGraphJson { get; set; } = null;
+
+        /// <summary>
+        /// The stock sketch a bump grid is laid over. An empty sketch has no span, so bump grids stay flat.
+        /// </summary>
+        public StockSketch CurrentStockSketch { get; set; } = new();
+
+        /// <summary>Gear tier 0..3 (1, 3, 5 or 7 times), lowering the smallest base radius a bump grid uses.</summary>
+        public int GearModeIndex { get; set; } = 0;
+
+        /// <summary>A <c>VerticalBoundaryPolicy</c> (Services) as its index: 0 = Wrap, 1 = IgnoreSeam.</summary>
+        public int VerticalBoundaryPolicyIndex { get; set; } = 0;
+
+        /// <summary>Turns the stock sketch's brick seams around the cylinder axis (radians).</summary>
+        public double CylinderAxisRotationRadians { get; set; } = 0;
+
+        /// <summary>Whether a grid step (cells around or up) makes a grid at all.</summary>
+        public bool GridStepGreaterThanZero(double z) => z > 0;
+
+        /// <summary>
+        /// Unwrapped noise around the circumference spans UMarkers + CandyCanes units per unit of
+        /// frequency, so Frequency counts features around as the wrapped noise does.
+        /// </summary>
+        public const double UMarkers = 1.0;
+        public const double CandyCanes = 0.0;
     }
 
     /// <summary>

@@ -137,6 +137,7 @@ public partial class AnalysisService
                 {
                     NodeName = "Yarn impossible",
                     Message = $"Ledge too shallow: only {depthText}.",
+                    HeightPosition = worstT,
                     Severity = WarningSeverity.Blocked,
                     DeductPerPercent = deductPerPercent
                 });
@@ -147,6 +148,7 @@ public partial class AnalysisService
                 {
                     NodeName = "Yarn risk",
                     Message = $"Ledge {depthText}.",
+                    HeightPosition = worstT,
                     Severity = WarningSeverity.Warning,
                     DeductPerPercent = deductPerPercent
                 });
@@ -179,6 +181,7 @@ public partial class AnalysisService
                     {
                         NodeName = "Overhang",
                         Message = $"{worstT:P0} height - {maxOverhangFraction:P0} incline. Lower bed temp to firm up; supports not required.",
+                        HeightPosition = worstT,
                         Severity = WarningSeverity.Warning,
                         DeductPerPercent = 25
                     });
@@ -195,6 +198,7 @@ public partial class AnalysisService
                     {
                         NodeName = "Ledge thinner than a layer line",
                         Message = $"{worstT:P0} height - {maxOverhangFraction:P0} incline. Below {PrinterAgent.SqueezeMinLedgeFraction:P1} of the {ModelValueFormatter.Format(height, 1)} height, this squashes flat at a temporary support no mesh can reinforce.",
+                        HeightPosition = worstT,
                         Severity = WarningSeverity.Warning,
                         DeductPerPercent = 40
                     });
@@ -252,5 +256,55 @@ public partial class AnalysisService
                 DeductPerPercent = (maxPct - 60.0) * 1.5
             });
         }
+    }
+
+    private static readonly PrinterFamily[] OverhangFamilies =
+    [
+        PrinterFamily.DuctileFormComplex, PrinterFamily.DuctileFormSimple,
+        PrinterFamily.BrittleFormComplex, PrinterFamily.BrittleFormSimple, PrinterFamily.SqueezeVolume
+    ];
+
+    /// <summary>
+    /// The analyze command: the family-agnostic checks, then the overhang check once for each printer
+    /// family it handles. Each warning takes its DeductPerPercent percent off what is left of a score of
+    /// 100; any Blocked warning means the piece will collapse.
+    /// </summary>
+    public AnalysisResult Analyze(CeramicModel model)
+    {
+        var warnings = new List<AnalysisWarning>();
+        double score = 100;
+        AddFamilyAgnosticChecks(model, warnings, ref score);
+        // The overhang march reads the profile in world units, so the sizes go in the same units.
+        double height = model.HeightMm / AxialRevolveProfile.WorldUnitMm;
+        double diameter = model.DiameterMm / AxialRevolveProfile.WorldUnitMm;
+        foreach (var family in OverhangFamilies)
+        {
+            int first = warnings.Count;
+            AnalyzeProfileOverhangsForFamily(model, height, diameter, family, PrintabilityProfile.For(family), warnings, ref score);
+            foreach (var w in warnings.Skip(first))
+                w.TargetFamily = family;
+        }
+        foreach (var w in warnings)
+            score -= score * Math.Clamp(w.DeductPerPercent, 0, 100) / 100;
+        int blocked = warnings.Count(w => w.Severity == WarningSeverity.Blocked);
+        return new AnalysisResult
+        {
+            WillCollapse = blocked > 0,
+            StabilityScore = score,
+            Warnings = warnings,
+            Summary = warnings.Count == 0
+                ? "Printable: no issues found."
+                : $"{warnings.Count} warning(s), {blocked} blocking. Stability {score:F0}/100."
+        };
+    }
+
+    // A plumb band (no change in radius) or a band without height has no slope to measure.
+    private static bool TryProfileTangent(double r0, double r1, double step, out double dRdY)
+    {
+        dRdY = 0;
+        if (step <= 1e-12 || Math.Abs(r1 - r0) <= 1e-12)
+            return false;
+        dRdY = (r1 - r0) / step;
+        return true;
     }
 }

@@ -35,6 +35,7 @@ public sealed partial class AppSettingsService
     private const string KeyAcceptedEulaVersion = "DigitalClay3D.AcceptedEulaVersion";
     private const string KeyAcceptedEulaTimestamp = "DigitalClay3D.AcceptedEulaTimestamp";
     private const string KeyAcceptedEulaAppVersion = "DigitalClay3D.AcceptedEulaAppVersion";
+    private const string KeyTermsAndConditionsShown = "DigitalClay3D.TermsAndConditionsShown";
 
     public event Action? Changed;
 
@@ -64,12 +65,13 @@ public sealed partial class AppSettingsService
         public string? AcceptedEulaVersion { get; set; }
         public string? AcceptedEulaTimestamp { get; set; }
         public string? AcceptedEulaAppVersion { get; set; }
+        public bool TermsAndConditionsShown { get; set; }
     }
 
     /// <summary>
     /// Resolved on each access from the platform app data folder.
     /// </summary>
-    private string SettingsFilePath => Path.Combine(FileSystem.AppDataDirectory, SettingsFileName);
+    public string SettingsFilePath => Path.Combine(FileSystem.AppDataDirectory, SettingsFileName);
     private bool _loadedFromFile = false;
     private bool _demoMode;
 
@@ -141,6 +143,7 @@ public sealed partial class AppSettingsService
                 _memStore[KeyAcceptedEulaTimestamp] = snap.AcceptedEulaTimestamp;
             if (snap.AcceptedEulaAppVersion != null)
                 _memStore[KeyAcceptedEulaAppVersion] = snap.AcceptedEulaAppVersion;
+            _memStore[KeyTermsAndConditionsShown] = snap.TermsAndConditionsShown;
 
             // Runs after all copies, so a marker read from the file never survives in memory.
             foreach (string key in new[] { KeyEnabledStampPatterns, KeyEnabledRollerPatterns, KeyEnabledProfileTemplates, KeyEnabledCrossSectionTemplates })
@@ -161,6 +164,24 @@ public sealed partial class AppSettingsService
 
     public AppSettingsService()
     {
+        // Plain defaults for a fresh install; the settings file then overrides what it holds.
+        _memStore[KeyDefaultMeshQuality] = MeshQuality.Medium.ToString();
+        _memStore[KeyDefaultExportQuality] = MeshQuality.Medium.ToString();
+        _memStore[KeyDefaultHeightMm] = 150.0;
+        _memStore[KeyDefaultDiameterMm] = 100.0;
+        _memStore[KeyDefaultWallThickness] = 8.0;
+        _memStore[KeyDefaultBottomThickness] = 8.0;
+        _memStore[KeyDefaultClosedSolid] = false;
+        _memStore[KeyDefaultOpenTop] = true;
+        _memStore[KeyDefaultPrinterPreset] = BuildPlatePresets.All[0].Key;
+        _memStore[KeyDefaultSurfaceColor] = "#00ffff";
+        _memStore[KeyAutoConfirmExitWithUnsaved] = false;
+        _memStore[KeyUiTextScale] = 1.0;
+        _memStore[KeyExperimentalPotteryWheel] = false;
+        _memStore[KeyExperimentalPrinterSim] = false;
+        _memStore[KeyExperimentalMultiObjectLoft] = false;
+        _memStore[KeyExperimentalClayonImport] = false;
+        EnsureLoadedFromFile();
     }
 
     public MeshQuality DefaultMeshQuality
@@ -221,6 +242,8 @@ public sealed partial class AppSettingsService
 
     public string LibraryFolderPath
     {
+        // Unset or empty falls back to a Library folder under the app data folder.
+        get => _memStore.TryGetValue(KeyLibraryFolderPath, out var v) && v is string { Length: > 0 } s ? s : Path.Combine(FileSystem.AppDataDirectory, "Library");
         set => SetString(KeyLibraryFolderPath, value);
     }
 
@@ -233,21 +256,25 @@ public sealed partial class AppSettingsService
 
     public bool ExperimentalPotteryWheel
     {
+        get => (bool)_memStore[KeyExperimentalPotteryWheel];
         set => SetBool(KeyExperimentalPotteryWheel, value);
     }
 
     public bool ExperimentalPrinterSimulation
     {
+        get => (bool)_memStore[KeyExperimentalPrinterSim];
         set => SetBool(KeyExperimentalPrinterSim, value);
     }
 
     public bool ExperimentalClayonImport
     {
+        get => (bool)_memStore[KeyExperimentalClayonImport];
         set => SetBool(KeyExperimentalClayonImport, value);
     }
 
     public bool ExperimentalMultiObjectLoft
     {
+        get => (bool)_memStore[KeyExperimentalMultiObjectLoft];
         set => SetBool(KeyExperimentalMultiObjectLoft, value);
     }
 
@@ -275,6 +302,7 @@ public sealed partial class AppSettingsService
 
     public string AcceptedEulaVersion
     {
+        get => _memStore.GetValueOrDefault(KeyAcceptedEulaVersion) as string ?? "";
         set => SetString(KeyAcceptedEulaVersion, value);
     }
 
@@ -307,6 +335,75 @@ public sealed partial class AppSettingsService
         {
             Console.WriteLine($"[AppSettingsService] Failed to persist EULA acceptance: {ex.Message}. Kept in memory for this session only.");
         }
+    }
+
+    public bool TermsAndConditionsShown
+    {
+        set => _memStore[KeyTermsAndConditionsShown] = value;
+    }
+
+    // Not stored yet; read by the settings save.
+    public bool PropCombosEnabled { get; }
+    public bool ShowProfileDockPanel { get; }
+    public bool ShowGraphEditor { get; }
+
+    /// <summary>Name of this machine, shown in the restart notice.</summary>
+    public string Device => Environment.MachineName;
+
+    /// <summary>
+    /// Saves the whole file for the settings dialog; an error comes back as its message instead of
+    /// being thrown.
+    /// </summary>
+    public (bool ok, string err) SaveWithTrainingLock(bool propCombosEnabled, bool savedPotteryMode, bool savedProfileDocked, bool savedShowGraphEditor)
+    {
+        try
+        {
+            SaveToFileQuietly();
+            return (true, "");
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            return (false, ex.Message);
+        }
+    }
+
+    /// <summary>
+    /// Writes the whole snapshot without raising Changed; throws when the file cannot be written.
+    /// Unset shape sets are written as the marker, so every set key is present on the next load.
+    /// </summary>
+    public void SaveToFileQuietly()
+    {
+        T? Get<T>(string key) => _memStore.TryGetValue(key, out var v) ? (T)v : default;
+        string Set(string key) => Get<string>(key) ?? ShapeSetUnsetSentinel;
+        var snap = new SettingsSnapshot
+        {
+            DefaultMeshQuality = Get<string>(KeyDefaultMeshQuality),
+            DefaultExportQuality = Get<string>(KeyDefaultExportQuality),
+            DefaultHeightMm = Get<double>(KeyDefaultHeightMm),
+            DefaultDiameterMm = Get<double>(KeyDefaultDiameterMm),
+            DefaultWallThicknessMm = Get<double>(KeyDefaultWallThickness),
+            DefaultBottomThicknessMm = Get<double>(KeyDefaultBottomThickness),
+            DefaultClosedSolid = Get<bool>(KeyDefaultClosedSolid),
+            DefaultOpenTop = Get<bool>(KeyDefaultOpenTop),
+            DefaultPrinterPreset = Get<string>(KeyDefaultPrinterPreset),
+            DefaultSurfaceColorHex = Get<string>(KeyDefaultSurfaceColor),
+            AutoConfirmExitWithUnsaved = Get<bool>(KeyAutoConfirmExitWithUnsaved),
+            LibraryFolderPath = Get<string>(KeyLibraryFolderPath),
+            UiTextScale = Get<double>(KeyUiTextScale),
+            ExperimentalPotteryWheel = Get<bool>(KeyExperimentalPotteryWheel),
+            ExperimentalPrinterSimulation = Get<bool>(KeyExperimentalPrinterSim),
+            ExperimentalMultiObjectLoft = Get<bool>(KeyExperimentalMultiObjectLoft),
+            ExperimentalClayonImport = Get<bool>(KeyExperimentalClayonImport),
+            EnabledStampPatterns = Set(KeyEnabledStampPatterns),
+            EnabledRollerPatterns = Set(KeyEnabledRollerPatterns),
+            EnabledProfileTemplates = Set(KeyEnabledProfileTemplates),
+            EnabledCrossSectionTemplates = Set(KeyEnabledCrossSectionTemplates),
+            AcceptedEulaVersion = Get<string>(KeyAcceptedEulaVersion),
+            AcceptedEulaTimestamp = Get<string>(KeyAcceptedEulaTimestamp),
+            AcceptedEulaAppVersion = Get<string>(KeyAcceptedEulaAppVersion),
+            TermsAndConditionsShown = Get<bool>(KeyTermsAndConditionsShown),
+        };
+        File.WriteAllText(SettingsFilePath, JsonSerializer.Serialize(snap));
     }
 
     public bool DemoMode

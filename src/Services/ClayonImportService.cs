@@ -28,6 +28,67 @@ public partial class ClayonImportService
     /// </summary>
     private static readonly JsonSerializerOptions ParseOpts = new() { PropertyNameCaseInsensitive = false, AllowTrailingCommas = true, ReadCommentHandling = JsonCommentHandling.Skip };
 
+    /// <summary>Why the last TryImport call gave nothing; null after a successful import.</summary>
+    public string? LastError { get; private set; }
+
+    /// <summary>
+    /// Reads the file as picked: a zip holding the .clayon JSON (its first file), or the JSON itself.
+    /// </summary>
+    public ClayonImportResult? TryImportBytes(byte[] bytes, string displayName, string manufacturer)
+    {
+        try
+        {
+            Stream stream = new MemoryStream(bytes);
+            // "PK" starts every zip archive.
+            using var zip = bytes.Length >= 2 && bytes[0] == 'P' && bytes[1] == 'K' ? new ZipArchive(stream, ZipArchiveMode.Read) : null;
+            if (zip != null)
+            {
+                var entry = zip.Entries.FirstOrDefault(e => e.Name != "");
+                if (entry == null) { LastError = $"{displayName} is an empty zip archive."; return null; }
+                stream = entry.Open();
+            }
+            // The reader skips a UTF-8 byte order mark.
+            using var reader = new StreamReader(stream, Encoding.UTF8);
+            return TryImportText(reader.ReadToEnd(), displayName, manufacturer);
+        }
+        catch (InvalidDataException ex)
+        {
+            LastError = $"{displayName} is not a readable zip archive: {ex.Message}";
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Builds a new model from the JSON's "printerSettings" and "chosenShape" objects, starting
+    /// from the preset of the given printer manufacturer.
+    /// </summary>
+    public ClayonImportResult? TryImportText(string json, string displayName, string manufacturer)
+    {
+        LastError = null;
+        JsonElement root;
+        try
+        {
+            root = JsonSerializer.Deserialize<JsonElement>(json, ParseOpts);
+        }
+        catch (JsonException ex)
+        {
+            LastError = $"{displayName} is not a readable .clayon file: {ex.Message}";
+            return null;
+        }
+        if (root.ValueKind != JsonValueKind.Object)
+        {
+            LastError = $"{displayName} is not a readable .clayon file: it holds no JSON object.";
+            return null;
+        }
+
+        var model = new CeramicModel { Name = Path.GetFileNameWithoutExtension(displayName) };
+        model.PrinterPreset = BuildPlatePresets.All.FirstOrDefault(p => p.Manufacturer == manufacturer) ?? model.PrinterPreset;
+        var warnings = new List<string>();
+        ApplyPrinterSettings(root.TryGetProperty("printerSettings", out var settingsEl) ? settingsEl : default, model, warnings);
+        ApplyShapeDesign(root.TryGetProperty("chosenShape", out var shapeEl) ? shapeEl : default, model, warnings);
+        return new ClayonImportResult { Model = model, Warnings = warnings, SourceFileName = displayName };
+    }
+
     private static void ApplyPrinterSettings(JsonElement settings, CeramicModel model, List<string> warnings)
     {
         if (settings.ValueKind != JsonValueKind.Object)
@@ -99,5 +160,44 @@ public partial class ClayonImportService
         double apicalSmooth = shape.TryGetProperty("resolution", out var resEl2) ? GeometryUtil.GetDoubleOrDefault(resEl2, "apical smoothness", 0) : 0;
         // The segment count is at least 1, taken from the larger of lateral and apical smoothness.
         SetProfileFromPoints(model, SegmentCount: Math.Max(1, (int)Math.Round(Math.Max(lateral, apicalSmooth))), InteriorClamps: shape.TryGetProperty("interior clamps", out var clampsEl) ? clampsEl : ClampRowDefaults(), MaxZ: maxZ, ApexShift: Math.Abs(apex - 2) < 1e-9 ? ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution : 1, BodyEval: shape.TryGetProperty("body", out var bodyEl) ? bodyEl : default, Diameter: diameter);
+    }
+
+    /// <summary>
+    /// Interior clamps used when the file has none: radii from 0 to the full half-diameter.
+    /// </summary>
+    private static JsonElement ClampRowDefaults() => JsonSerializer.SerializeToElement(new { min = 0.0, max = 1.0 });
+
+    /// <summary>
+    /// Sets the diameter and builds the revolution profile from the body's [x, y, z] points: y is the
+    /// height and the radius is the distance from the vertical axis. The points are resampled, in file
+    /// order, to SegmentCount segments; radii are scaled so the widest point meets the diameter and held
+    /// inside the interior clamps (min/max as fractions of the half-diameter); heights take the same
+    /// scale times the apex shift, capped at MaxZ. Fewer than two body points leave the profile as it was.
+    /// </summary>
+    private static void SetProfileFromPoints(CeramicModel model, int SegmentCount, JsonElement InteriorClamps, double MaxZ, double ApexShift, JsonElement BodyEval, float Diameter)
+    {
+        model.DiameterMm = Diameter;
+        if (BodyEval.ValueKind != JsonValueKind.Array) return;
+        var none = new Vec3(double.NaN, double.NaN, double.NaN);
+        var body = BodyEval.EnumerateArray().Select(e => GeometryUtil.Vec3Json(e, none)).Where(p => !double.IsNaN(p.X)).ToList();
+        var radii = body.Select(p => Math.Sqrt(p[0] * p[0] + p[2] * p[2])).ToList();
+        if (body.Count < 2 || radii.Max() <= 0) return;
+
+        double halfDiameter = Diameter / 2.0;
+        double scale = halfDiameter / radii.Max();
+        double minR = GeometryUtil.GetDoubleOrDefault(InteriorClamps, "min", 0) * halfDiameter;
+        double maxR = GeometryUtil.GetDoubleOrDefault(InteriorClamps, "max", 1) * halfDiameter;
+        var profile = new List<ProfilePoint>();
+        for (int i = 0; i <= SegmentCount; i++)
+        {
+            double u = (double)i * (body.Count - 1) / SegmentCount;
+            int a = Math.Min((int)u, body.Count - 2);
+            double t = u - a;
+            double r = (radii[a] + (radii[a + 1] - radii[a]) * t) * scale;
+            double y = (body[a][1] + (body[a + 1][1] - body[a][1]) * t) * scale * ApexShift;
+            profile.Add(new ProfilePoint { X = Math.Clamp(r, minR, Math.Max(minR, maxR)), Y = Math.Min(y, MaxZ) });
+        }
+        model.RevolutionProfile = profile;
+        model.HeightMm = Math.Clamp(profile.Max(p => p.Y), CeramicModel.HeightMinMm, CeramicModel.HeightMaxMm);
     }
 }

@@ -1,3 +1,4 @@
+using Markdig;
 using Microsoft.JSInterop;
 
 namespace DigitalClay3D.Services;
@@ -32,7 +33,12 @@ public class DocumentationService
         new("FAQ", "FAQ"),
     ];
 
+    private static readonly MarkdownPipeline Pipeline = new MarkdownPipelineBuilder().DisableHtml().Build();
+
     public DocumentationService(IJSRuntime js) => _js = js;
+
+    /// <summary>Converts markdown to HTML; raw HTML in the markdown is escaped, not rendered.</summary>
+    public static string MarkdownToHtml(string markdown) => Markdown.ToHtml(markdown, Pipeline);
 
     public async Task<string> GetMarkdownAsync(string slug)
     {

@@ -21,4 +21,10 @@ public class EditorGraph
     {
         PropertyNameCaseInsensitive = true,
     };
+
+    /// <summary>Reads a saved graph; null or blank JSON gives an empty graph.</summary>
+    public static EditorGraph FromJson(string? json)
+        => string.IsNullOrWhiteSpace(json) ? new EditorGraph() : JsonSerializer.Deserialize<EditorGraph>(json, _opts) ?? new EditorGraph();
+
+    public string ToJson() => JsonSerializer.Serialize(this, _opts);
 }

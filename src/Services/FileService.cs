@@ -58,9 +58,8 @@ public class FileService
         // Write vertices
         for (var i = 0; i < vertices.Length; i += 3)
         {
-            // F6 formats with the current culture, so a comma-decimal culture writes commas into
-            // the coordinates.
-            await writer.WriteLineAsync($"v {vertices[i]:F6} {vertices[i + 1]:F6} {vertices[i + 2]:F6}");
+            // OBJ needs a '.' decimal point whatever the current culture.
+            await writer.WriteLineAsync(FormattableString.Invariant($"v {vertices[i]:F6} {vertices[i + 1]:F6} {vertices[i + 2]:F6}"));
         }
 
         // Write faces

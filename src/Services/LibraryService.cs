@@ -32,7 +32,7 @@ public class LibraryService
 
     public LibraryService(AppSettingsService settings) => _settings = settings;
 
-    public string FolderPath => _settings.LibraryFolder;
+    public string FolderPath => _settings.LibraryFolderPath;
 
     public async Task<IReadOnlyList<LibraryEntry>> ListAsync(CancellationToken ct = default)
     {

@@ -9,6 +9,9 @@ namespace DigitalClay3D.Services;
 /// <summary>Result of a single key validation attempt.</summary>
 public sealed record ActivationResult(bool Ok, string Message);
 
+/// <summary>Active: a verified licence; Trial: inside the trial window; Expired: neither.</summary>
+public enum LicenseState { Active, Trial, Expired }
+
 /// <summary>
 /// Per-device license state with a trial period and signature verification of
 /// license files.

@@ -316,4 +316,7 @@ public static partial class NodeTypeRegistry
     /// This is a read-only view of the same list, so callers cannot add or remove types through it.
     /// </summary>
     public static IReadOnlyList<NodeTypeDef> All => _all;
+
+    /// <summary>The type with this key; an unknown key gets a bare definition, whose Build gives a ConstantNode.</summary>
+    public static NodeTypeDef For(string typeKey) => _all.FirstOrDefault(d => d.Key == typeKey) ?? new NodeTypeDef { Key = typeKey };
 }

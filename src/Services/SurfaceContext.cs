@@ -38,4 +38,13 @@ public class SurfaceContext
 
     /// <summary>Phase up the surface in 0..1 — the y-axis convenience.</summary>
     public double V => HeightRatio;
+
+    /// <summary>A copy of this point moved to another angle and height ratio, for warping nodes.</summary>
+    public SurfaceContext At(double theta, double heightRatio)
+    {
+        var c = (SurfaceContext)MemberwiseClone();
+        c.Theta = theta;
+        c.HeightRatio = heightRatio;
+        return c;
+    }
 }

@@ -30,6 +30,19 @@ public class TwistWarpNode : TextureNode
     public TwistWarpNode() { }
 
     /// <summary>
+    /// P1 and P2 are the height ratio. cellsAround is the input bump grid's CellsAround; any other
+    /// input counts as one cell, so the snap turns by whole revolutions and has no effect.
+    /// </summary>
+    public override double Evaluate(SurfaceContext ctx)
+    {
+        if (Input == null) return 0.0;
+        var cellsAround = Input is BumpGridNode { CellsAround: > 0 } grid ? grid.CellsAround : 1.0;
+        var deg = DegreesPerHeight * ctx.HeightRatio
+                  + SnapToCellsAround * Math.Round(ctx.HeightRatio * cellsAround) * 360.0 / cellsAround;
+        return Input.Evaluate(ctx.At(ctx.Theta + deg * Math.PI / 180.0, ctx.HeightRatio));
+    }
+
+    /// <summary>
     /// Yields at most one child, the Input, letting generic graph traversal reach the upstream
     /// node.
     /// </summary>
@@ -65,6 +78,16 @@ public class SineWarpNode : TextureNode
     [JsonConstructor]
     public SineWarpNode() { }
 
+    /// <summary>A height warp moves P1 by the wave's degrees as a fraction of 360.</summary>
+    public override double Evaluate(SurfaceContext ctx)
+    {
+        if (Input == null) return 0.0;
+        var deg = Math.Sin((ctx.HeightRatio * Frequency + Phase) * Math.PI) * AmplitudeDegrees;
+        return WarpTheta
+            ? Input.Evaluate(ctx.At(ctx.Theta + deg * Math.PI / 180.0, ctx.HeightRatio))
+            : Input.Evaluate(ctx.At(ctx.Theta, ctx.HeightRatio + deg / 360.0));
+    }
+
     /// <summary>
     /// At most one child; with Frequency 1 and Phase 0, P1 = 0.5 gives sin(0.5π) = 1, the full
     /// AmplitudeDegrees.
@@ -95,6 +118,9 @@ public class OffsetWarpNode : TextureNode
 
     [JsonConstructor]
     public OffsetWarpNode() { }
+
+    public override double Evaluate(SurfaceContext ctx)
+        => Input?.Evaluate(ctx.At(ctx.Theta - DeltaTheta * Math.PI / 180.0, ctx.HeightRatio - DeltaHeight)) ?? 0.0;
 
     /// <summary>
     /// Example: DeltaTheta 90 means the input is read at Θ − 90, so a feature at 0° appears at 90°.

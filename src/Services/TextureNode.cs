@@ -33,6 +33,34 @@ public class TextureGraph
     public string Name { get; set; } = "";
     public string Description { get; set; } = "";
     public TextureNode? Root { get; set; }
+
+    /// <summary>
+    /// A built-in deformation as a graph. None is flat; CheckboardIn/Out alternate between 0 and
+    /// −depth/+depth over 12 cells around and 8 up (the sign of sin around × sin up, stepped).
+    /// </summary>
+    public static TextureGraph LegacyTexture(DeformationPreset preset, double depth)
+    {
+        if (preset == DeformationPreset.None)
+            return new TextureGraph { Name = "None", Description = "Flat", Root = new ConstantNode { Value = 0.0 } };
+        var cells = new MathNode
+        {
+            Operation = MathOp.Multiply,
+            A = new SineNode { Along = SurfaceAxis.Circumference, Frequency = 6 },
+            B = new SineNode { Along = SurfaceAxis.Height, Frequency = 4 },
+        };
+        var pressIn = preset == DeformationPreset.CheckboardIn;
+        return new TextureGraph
+        {
+            Name = pressIn ? "Checkboard In" : "Checkboard Out",
+            Description = pressIn ? "Checkerboard pressed in" : "Checkerboard pressed out",
+            Root = new MathNode
+            {
+                Operation = MathOp.Multiply,
+                A = new ThresholdNode { Input = cells, Edge = 0.0, Softness = 0.01 },
+                B = new ConstantNode { Value = pressIn ? -depth : depth },
+            },
+        };
+    }
 }
 
 /// <summary>A flat value, the same everywhere.</summary>
@@ -140,7 +168,9 @@ public class BumpGridNode : TextureNode
 
     public override double Evaluate(SurfaceContext ctx)
     {
-        var cfg = new BumpPlacementConfiguration();
+        var cfg = new BumpPlacementConfiguration { CellsAround = CellsAround, CellsTall = CellsTall, PackingMode = PackingMode,
+            ShapeMode = ShapeMode, FootprintExpansion = FootprintExpansion, WidthFactor = WidthFactor, SharpnessOverride = SharpnessOverride,
+            TailAsymmetry = TailAsymmetry, Jitter = Jitter, JitterSeed = JitterSeed };
         var sketch = ctx.Settings.CurrentStockSketch;
         var axes = StockSketchPreviewMath.DominantAxes(sketch);
         // A degenerate sketch with no usable span yields no bumps at all.

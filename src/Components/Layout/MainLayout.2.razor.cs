@@ -26,6 +26,6 @@ public partial class MainLayout : IDisposable
     /// <summary>
     /// Letter and Name label a reference point; DxMm and DzMm are offsets in millimetres.
     /// </summary>
-    private record AnatomyPoint(string Letter, string Name,
+    private partial record AnatomyPoint(string Letter, string Name,
                         double Hr, double DxMm, double DzMm);
 }

@@ -13,9 +13,9 @@ public partial class MainLayout : ComponentBase, IDisposable
     // Cross-section aspect per anatomical location (D_mm / W_mm).
     private partial record AnatomyPoint
     {
-        public double Hr { get; init; }
-        public double DxMm { get; init; }
-        public double DzMm { get; init; }
+        public double Hr { get; init; } = Hr;
+        public double DxMm { get; init; } = DxMm;
+        public double DzMm { get; init; } = DzMm;
 
         /// <summary>
         /// Letter and Name are not declared in this part of the record, so they come from another

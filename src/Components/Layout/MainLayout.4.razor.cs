@@ -24,7 +24,12 @@ namespace DigitalClay3D.Components.Layout
             Pierce,
             Stud,
             Stamp,
-            Roller
+            Roller,
+            Lathe,
+            Cut,
+            Spray,
+            Roll,
+            None
         }
 
         public enum RollerPattern
@@ -37,7 +42,8 @@ namespace DigitalClay3D.Components.Layout
             Heart,
             Triangle,
             Square,
-            Hexagon
+            Hexagon,
+            None
         }
 
         /// <summary>
@@ -54,7 +60,8 @@ namespace DigitalClay3D.Components.Layout
             ZigZag,
             Triangle,
             Square,
-            Hexagon
+            Hexagon,
+            None
         }
 
         // ══════════════════════════════════════════════════════════════════════

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using DigitalClay3D.Components.Pages;
 using DigitalClay3D.Models;
 using DigitalClay3D.Resources.Strings;
 using DigitalClay3D.Services;
@@ -95,6 +94,7 @@ public partial class MainLayout : IDisposable
 
     // ── EULA modal (first launch) ──
     private const string EulaCurrentVersion = "1.0";
+    private const string EulaFileName = "eula.txt";
     private bool showEulaModal = false;
     private string eulaText = "";
     private bool eulaAgreeChecked = false;
@@ -125,7 +125,7 @@ public partial class MainLayout : IDisposable
     private bool _settingsSavedShowGraphEditor;
 
     // mesh-quality selection drives the Export mesh button.
-    private MeshQuality exportQuality = MeshQuality.Q128;
+    private MeshQuality exportQuality = MeshQuality.Medium;
 
     // ── Surface effect state ──
     private bool _prevCutThrough = false;
@@ -137,6 +137,16 @@ public partial class MainLayout : IDisposable
     private bool showGraphEditor = false;
     private bool _graphEditorIsSplit = false;
     private double _graphEditorSplitWidthPct = 50.0;
+
+    private void OpenGraphEditor() { showGraphEditor = true; CloseAllMenus(); }
+
+    /// <summary>Done: the edited graph becomes the model's texture graph.</summary>
+    private void OnGraphEditorDone(string json) { model.Texture.UserGraphJson = json; showGraphEditor = false; }
+
+    private void OnGraphEditorCanceled() => showGraphEditor = false;
+
+    private void OnGraphEditorLayoutChanged((bool Collapsed, double WidthPct) layout)
+        => (_graphEditorIsSplit, _graphEditorSplitWidthPct) = (layout.Collapsed, layout.WidthPct);
 
     private bool profileDocked = false;
 
@@ -151,10 +161,23 @@ public partial class MainLayout : IDisposable
 
     private int activeLayerIndex = 0;
 
+    // The layer the multi-object editor shows; the first layer is created when the model has none.
+    private DrawnCrossSection ActiveDrawnLayer
+    {
+        get
+        {
+            if (model.DrawnLayers.Count == 0) model.DrawnLayers.Add(new DrawnCrossSection());
+            return model.DrawnLayers[activeLayerIndex];
+        }
+    }
+
+    private void ToggleProfileDock() { profileDocked = !profileDocked; CloseAllMenus(); }
+
+    private void OnEditorChanged() => _modelDirty = true;
+
     // ── Pottery mode ──
     private bool potteryMode = false;
     private bool potteryExpanded = false;
-    private enum PotteryTool { Lathe, Cut, Stamp, Spray, Roll, None }
     private PotteryTool potteryTool = PotteryTool.None;
     // Lathe
     private double potterySpeedRps = 1.0;
@@ -317,10 +340,10 @@ public partial class MainLayout : IDisposable
     {
         showEulaModal = false;
         // Record agreement and persist it.
-        AppSettings.AgreeEula(EulaCurrentVersion);
+        AppSettings.RecordEulaAcceptance(EulaCurrentVersion, AppVersion);
         // Mark the T&C as shown.
         AppSettings.TermsAndConditionsShown = true;
-        AppSettings.Save();
+        AppSettings.SaveToFileQuietly();
     }
 
     private void HelpQuickStart() => OpenInfoModal(Loc["Help.QuickStart"], Loc["Help.QuickStartBody"]);
@@ -336,14 +359,14 @@ public partial class MainLayout : IDisposable
             AppSettings.PropCombosEnabled, _settingsSavedPotteryMode,
             _settingsSavedProfileDocked, _settingsSavedShowGraphEditor);
         if (ok) {
-            settingsSaveStatus = $"Settings saved to {AppSettings.FilePath}";
+            settingsSaveStatus = $"Settings saved to {AppSettings.SettingsFilePath}";
             settingsSaveError = false;
             // Re-baseline the experimental snapshots and close the modal. If a
             // restart-requiring flag flipped since the last save, show the restart prompt.
-            bool paletteFlagChanged = AppSettings.PotteryModeEnabled != _settingsSavedPotteryMode
+            bool paletteFlagChanged = AppSettings.ExperimentalPotteryWheel != _settingsSavedPotteryMode
                                   || AppSettings.ShowProfileDockPanel != _settingsSavedProfileDocked
                                   || AppSettings.ShowGraphEditor != _settingsSavedShowGraphEditor;
-            _settingsSavedPotteryMode = AppSettings.PotteryModeEnabled;
+            _settingsSavedPotteryMode = AppSettings.ExperimentalPotteryWheel;
             _settingsSavedProfileDocked = AppSettings.ShowProfileDockPanel;
             _settingsSavedShowGraphEditor = AppSettings.ShowGraphEditor;
             if (paletteFlagChanged)
@@ -351,7 +374,7 @@ public partial class MainLayout : IDisposable
                               Loc["ExperimentPaletteRestartBody", AppSettings.Device]);
             showSettingsModal = false;
         } else {
-            settingsSaveStatus = $"Couldn't write {AppSettings.FilePath}: {err}";
+            settingsSaveStatus = $"Couldn't write {AppSettings.SettingsFilePath}: {err}";
             settingsSaveError = true;
         }
         StateHasChanged();
@@ -360,8 +383,9 @@ public partial class MainLayout : IDisposable
     /// <summary>
     /// Release the license seat held by this install.
     /// </summary>
-    private async void DeactivateLicense() {
-        var (ok, _) = await License.DeactivateAsync();
+    private void DeactivateLicense() {
+        bool ok = true;
+        try { License.Deactivate(); } catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { ok = false; }
         settingsSaveStatus = ok ? Loc["SettingsDeactivateOk"] : Loc["SettingsDeactivateFail"];
         settingsSaveError = !ok;
         StateHasChanged();
@@ -369,22 +393,22 @@ public partial class MainLayout : IDisposable
 
     private void OnExperimentalPotteryChanged(ChangeEventArgs e)
     {
-        AppSettings.PotteryModeEnabled = e.Value is bool b && b;
+        AppSettings.ExperimentalPotteryWheel = e.Value is bool b && b;
         StateHasChanged();
     }
 
     private void OnExperimentalPrinterSimChanged(ChangeEventArgs e) {
-        AppSettings.PrinterSimEnabled = e.Value is bool b && b;
+        AppSettings.ExperimentalPrinterSimulation = e.Value is bool b && b;
         StateHasChanged();
     }
 
     private void OnExperimentalMultiLoftChanged(ChangeEventArgs e) {
-        AppSettings.MultiLoftEnabled = e.Value is bool b && b;
+        AppSettings.ExperimentalMultiObjectLoft = e.Value is bool b && b;
         StateHasChanged();
     }
 
     private void OnExperimentalClayonImportChanged(ChangeEventArgs e) {
-        AppSettings.ClayonImportEnabled = e.Value is bool b && b;
+        AppSettings.ExperimentalClayonImport = e.Value is bool b && b;
         StateHasChanged();
     }
 
@@ -398,6 +422,39 @@ public partial class MainLayout : IDisposable
     }
 
     private void SetLanguage(string code) => LocSvc.SetCulture(code);
+
+    // ── Start-up: licence, settings snapshots, EULA, splash ──
+    private readonly CancellationTokenSource _splashCts = new();
+
+    protected override async Task OnInitializedAsync()
+    {
+        License.Reload();
+        _settingsSavedPotteryMode = AppSettings.ExperimentalPotteryWheel;
+        _settingsSavedProfileDocked = AppSettings.ShowProfileDockPanel;
+        _settingsSavedShowGraphEditor = AppSettings.ShowGraphEditor;
+        showEulaModal = AppSettings.AcceptedEulaVersion != EulaCurrentVersion;
+        if (showEulaModal)
+        {
+            try { using var reader = new StreamReader(await FileSystem.OpenAppPackageFileAsync(EulaFileName)); eulaText = await reader.ReadToEndAsync(); }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { eulaLoadError = $"Couldn't read the licence agreement: {ex.Message}"; }
+        }
+    }
+
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (!firstRender) return;
+        try
+        {
+            // The splash stays for its minimum time, then fades out; closing the screen stops the wait.
+            await Task.Delay(SplashMinMs, _splashCts.Token);
+            splashFading = true;
+            StateHasChanged();
+            await Task.Delay(SplashFadeMs, _splashCts.Token);
+            showSplash = false;
+            StateHasChanged();
+        }
+        catch (TaskCanceledException) { }
+    }
 
     private void ToggleViewMenu()
     {
@@ -421,14 +478,14 @@ public partial class MainLayout : IDisposable
     }
 
     // Re-applies per-preset material defaults when the 1D/2D selector changes.
-    private static readonly DropdownItem<string>[] TextureDimensionItems = [new DropdownItem<string>("1d", "1D"), new DropdownItem<string>("2d", "2D")];
+    private static readonly DropdownItem<string>[] TextureDimensionItems = [new DropdownItem<string>("1D", "1d"), new DropdownItem<string>("2D", "2d")];
     private void OnTextureDimensionChanged()
     {
         _ = JS.InvokeVoidAsync("slidersActivate", "TextureDimension", textureDimension == "3d");
         if (textureDimension == "2d")
-            ApplyTextureDefaults(model.TextureType2D);
+            ApplyTextureDefaults(model.Texture.Type2D);
         else
-            ApplyTextureDefaults(model.TextureType1D);
+            ApplyTextureDefaults(model.Texture.Type1D);
         StateHasChanged();
     }
 
@@ -451,7 +508,9 @@ public partial class MainLayout : IDisposable
     }
 
     private void RunAnalysis() {
-        statusMessage = "Texture analysis complete.";
+        CloseAllMenus();
+        model.LastAnalysis = AnalysisSvc.Analyze(model);
+        statusMessage = model.LastAnalysis.Summary;
         StateHasChanged();
     }
 
@@ -472,10 +531,10 @@ public partial class MainLayout : IDisposable
     /// </summary>
     private void EstimatePrintTime()
     {
-        if (printerConfig.LayerHeightMM <= 0) { estimatedPrintTime = 0; return; }
-        double totalHeight = model.Height;
+        if (printerConfig.LayerHeight <= 0) { estimatedPrintTime = 0; return; }
+        double totalHeight = model.HeightMm;
         if (totalHeight <= 0) { estimatedPrintTime = 0; return; }
-        int layers = (int)Math.Ceiling(totalHeight / printerConfig.LayerHeightMM);
+        int layers = (int)Math.Ceiling(totalHeight / printerConfig.LayerHeight);
         estimatedPrintTime = layers + 50;
     }
 
@@ -499,6 +558,44 @@ public partial class MainLayout : IDisposable
         ApplyClayonModel(clayon, openLoaderID: displayName, isTrailer: true);
     }
 
+    /// <summary>
+    /// Replaces the current model with an imported .clayon model; a failed import reports why and
+    /// keeps the current model. With isTrailer the import's warnings follow in the info dialog.
+    /// </summary>
+    private void ApplyClayonModel(ClayonImportResult? clayon, string openLoaderID, bool isTrailer)
+    {
+        if (clayon == null)
+        {
+            statusMessage = $"'{openLoaderID}' could not be imported.";
+            OpenInfoModal("ClayOn import failed", ClayonImport.LastError ?? statusMessage);
+            return;
+        }
+        model = clayon.Model;
+        loadedFromLibraryEntry = null;
+        lastSavedFilenameStem = Path.GetFileNameWithoutExtension(clayon.SourceFileName);
+        statusMessage = $"Imported '{clayon.SourceFileName}'" + (clayon.Warnings.Count > 0 ? $" with {clayon.Warnings.Count} warning(s)." : ".");
+        if (isTrailer && clayon.Warnings.Count > 0)
+            OpenInfoModal("ClayOn import warnings", $"'{clayon.SourceFileName}' was imported. Please note:\n\n• " + string.Join("\n\n• ", clayon.Warnings));
+    }
+
+    /// <summary>Reads a picked .clayon file (at most MaxClayBytes) and imports it.</summary>
+    private async Task ImportClayonFileAsync(Microsoft.AspNetCore.Components.Forms.InputFileChangeEventArgs e)
+    {
+        CloseAllMenus();
+        if (e.File.Size > MaxClayBytes) { statusMessage = $"'{e.File.Name}' is larger than {MaxClayBytes / (1024 * 1024)} MB."; return; }
+        using var ms = new MemoryStream();
+        await e.File.OpenReadStream(MaxClayBytes).CopyToAsync(ms);
+        ApplyClayonBytes(ms.ToArray(), e.File.Name);
+    }
+
+    // File → New: a fresh model with the saved defaults applied.
+    private void NewModel()
+    {
+        CloseAllMenus();
+        model = new CeramicModel();
+        AppSettings.ApplyDefaultsToNewModel(model);
+    }
+
     private void ToggleImportMenu() { bool wasOpen = showImportMenu; CloseAllMenus(); showImportMenu = !wasOpen; }
 
     private void ToggleExportMenu() { bool wasOpen = showExportMenu; CloseAllMenus(); showExportMenu = !wasOpen; }
@@ -508,5 +605,100 @@ public partial class MainLayout : IDisposable
         templateTx = templateTy = templateTz = 0; templateRx = templateRy = templateRz = 0; templateScale = 1;
     }
 
-    public void Dispose() { /* no-op */ }
+    // ── Library & project files ──
+    private bool showLibraryPanel = false;
+
+    /// <summary>Show the Confirm modal and wait for OK (true) or Cancel (false).</summary>
+    private Task<bool> ConfirmAsync(string title, string message, string okLabel = "OK")
+    {
+        confirmTitle = title; confirmMessage = message; confirmOkLabel = okLabel; confirmCancelLabel = "Cancel";
+        confirmTcs = new(); showConfirmModal = true;
+        return confirmTcs.Task;
+    }
+
+    /// <summary>Show the Prompt modal and wait for the entered string (null on Cancel).</summary>
+    private Task<string?> PromptAsync(string title, string message, string value, string okLabel = "OK")
+    {
+        promptTitle = title; promptMessage = message; promptValue = value; promptOkLabel = okLabel; promptCancelLabel = "Cancel";
+        promptTcs = new(); showPromptModal = true;
+        return promptTcs.Task;
+    }
+
+    private async Task OpenLibraryAsync()
+    {
+        CloseAllMenus();
+        libraryEntries = [.. await Library.ListAsync()];
+        showLibraryPanel = true;
+    }
+
+    private async Task OpenLibraryEntryAsync(LibraryEntry entry)
+    {
+        var loaded = await Library.LoadModelAsync(entry);
+        if (loaded == null) { statusMessage = $"'{entry.Name}' could not be opened."; return; }
+        model = loaded;
+        loadedFromLibraryEntry = entry;
+        lastSavedFilenameStem = entry.Name;
+        showLibraryPanel = false;
+        statusMessage = $"Opened '{entry.Name}' from the library.";
+    }
+
+    private async Task DeleteLibraryEntryAsync(LibraryEntry entry)
+    {
+        if (!await ConfirmAsync("Delete design", $"Delete '{entry.Name}' from the library?", "Delete")) return;
+        await Library.DeleteAsync(entry.ProjectPath);
+        if (loadedFromLibraryEntry?.ProjectPath == entry.ProjectPath) loadedFromLibraryEntry = null;
+        libraryEntries = [.. await Library.ListAsync()];
+        statusMessage = $"Deleted '{entry.Name}'.";
+    }
+
+    private async Task SaveToLibraryAsync()
+    {
+        CloseAllMenus();
+        var name = await PromptAsync("Save to library", "Design name:", lastSavedFilenameStem ?? model.Name, "Save");
+        if (string.IsNullOrWhiteSpace(name)) return;
+        model.Name = name;
+        // No viewport to capture here, so the design is saved without a thumbnail.
+        var entry = await Library.SaveFromViewportAsync(model, []);
+        if (entry == null) return;
+        loadedFromLibraryEntry = entry;
+        lastSavedFilenameStem = entry.Name;
+        if (showLibraryPanel) libraryEntries = [.. await Library.ListAsync()];
+        statusMessage = $"Saved '{entry.Name}' to the library.";
+    }
+
+    private async Task ExportClayProjectAsync()
+    {
+        CloseAllMenus();
+        FileSvc.EnsureUserDirectoryExists();
+        var invalid = Path.GetInvalidFileNameChars();
+        var stem = new string((lastSavedFilenameStem ?? model.Name).Select(c => invalid.Contains(c) ? '_' : c).ToArray());
+        var path = Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "UserModels", (stem.Trim().Length > 0 ? stem : "Untitled") + ".claydesign");
+        await FileSvc.SaveModelAsync(model, path);
+        statusMessage = $"Exported to {path}";
+    }
+
+    private async Task ImportClayProjectAsync(Microsoft.AspNetCore.Components.Forms.InputFileChangeEventArgs e)
+    {
+        CloseAllMenus();
+        if (e.File.Size > MaxClayBytes) { statusMessage = $"'{e.File.Name}' is larger than {MaxClayBytes / (1024 * 1024)} MB."; return; }
+        // FileService reads from a path, so the picked file is copied to a temporary one first.
+        var temp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".claydesign");
+        try
+        {
+            await using (var fs = File.Create(temp))
+                await e.File.OpenReadStream(MaxClayBytes).CopyToAsync(fs);
+            model = await FileSvc.LoadModelAsync(temp);
+        }
+        catch (Exception ex) when (ex is IOException or JsonException)
+        {
+            statusMessage = $"'{e.File.Name}' could not be imported: {ex.Message}";
+            return;
+        }
+        finally { File.Delete(temp); }
+        loadedFromLibraryEntry = null;
+        lastSavedFilenameStem = Path.GetFileNameWithoutExtension(e.File.Name);
+        statusMessage = $"Imported '{e.File.Name}'.";
+    }
+
+    public void Dispose() => _splashCts.Cancel();
 }

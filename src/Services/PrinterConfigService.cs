@@ -1,0 +1,5 @@
+namespace DigitalClay3D.Services;
+
+public class PrinterConfigService
+{
+}
