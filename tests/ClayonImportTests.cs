@@ -15,7 +15,7 @@ public class ClayonImportTests
     private const string Valid = """
         { "printerSettings": { "launchHeight": 55, "shapeFlow": 1.2 },
           "chosenShape": { "scale": [100, 200, 500], "colour": { "hex": "#ff0000" }, "is evaluated at": 1.0,
-            "resolution": { "lateral": 4, "apical smoothness": 2 },
+            "resolution": { "lateral": 4, "apical smoothness": 2 }, "interior clamps": { "min": 0.2 },
             "body": [[0, 0, 0], [2, 1, 0], [0, 2, 1], "skipped"] },
           // comments and trailing commas are allowed
         }
@@ -50,6 +50,7 @@ public class ClayonImportTests
         Assert.Equal(5, m.RevolutionProfile.Count);
         Assert.Equal(CeramicModel.RadiusMaxMm / 2, m.RevolutionProfile.Max(p => p.X), 6);
         Assert.Equal(0, m.RevolutionProfile[0].Y);
+        Assert.Equal(30, m.RevolutionProfile[0].X, 6); // held at the 0.2 interior clamp
         Assert.Equal(150, m.RevolutionProfile[2].X, 6);
         Assert.Equal(75, m.RevolutionProfile[2].Y, 6);
         Assert.Contains(r.Warnings, w => w.Contains("shapeFlow"));

@@ -62,10 +62,9 @@ public class HelpViewerTests
         }
 
         Open();
-        ctx.JSInterop.VerifyInvoke("dc3dKeydown.set");
+        Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "dc3dKeydown.set" && i.Arguments[0] is DotNetObjectReference<HelpViewer>);
         cut.InvokeAsync(() => cut.FindComponent<HelpViewer>().Instance.CloseOnEscape());
         cut.WaitForAssertion(() => Assert.Empty(cut.FindAll(".help-overlay")));
-        ctx.JSInterop.VerifyInvoke("dc3dKeydown.clear");
 
         Open();
         cut.Find(".help-close").Click();

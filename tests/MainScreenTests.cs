@@ -64,7 +64,7 @@ public class MainScreenTests
         {
             var cut = ctx.Render<MainLayout>();
             var shipped = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "eula.txt"));
-            cut.WaitForAssertion(() => Assert.Equal(shipped, cut.Find(".eula-text").TextContent));
+            Assert.Equal(shipped, cut.Find(".eula-text").TextContent);
             Assert.Empty(cut.FindAll(".eula-error"));
             Assert.True(cut.Find(".eula-agree").HasAttribute("disabled"));
             cut.Find(".eula-agree-box").Change(true);
@@ -86,7 +86,7 @@ public class MainScreenTests
         {
             using var ctx = TestApp.NewContext();
             var cut = ctx.Render<MainLayout>();
-            cut.WaitForAssertion(() => Assert.Contains("Couldn't read", cut.Find(".eula-modal .eula-error").TextContent));
+            Assert.Contains("Couldn't read", cut.Find(".eula-modal .eula-error").TextContent);
         }
         finally { File.Move(eula + ".away", eula); }
     }

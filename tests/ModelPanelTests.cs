@@ -1,3 +1,4 @@
+using System.Text.Json;
 using Bunit;
 using DigitalClay3D.Components;
 using DigitalClay3D.Components.Layout;
@@ -179,5 +180,18 @@ public class ModelPanelTests
         cut.Render(p => p.Add(d => d.Disabled, true));
         cut.Find(".custom-dropdown-trigger").Click();
         Assert.Empty(cut.FindAll(".custom-dropdown-popover"));
+    }
+    [Fact]
+    public void PreviewPaintsOneStripePerCell_ShadedAddsEdgeStroke()
+    {
+        using var ctx = TestApp.NewContext();
+        var cut = ctx.Render<PatternPreview>(p => p.Add(x => x.Type2D, Texture2DType.Horizontal).Add(x => x.Size, 4).Add(x => x.Cells, 2));
+        cut.Render(p => p.Add(x => x.Shaded, true));
+
+        const string rows = "[0,0,4,1,0,2,4,1]"; // rows 0 and 2 of a 4 px square, one stripe per cell
+        Assert.Equal(
+            [$"[{{\"color\":\"#5b4636\",\"runs\":{rows}}}]",
+             $"[{{\"color\":\"#5b4636\",\"runs\":{rows}}},{{\"color\":\"#2e231b\",\"runs\":{rows}}}]"],
+            ctx.JSInterop.Invocations.Where(i => i.Identifier == "permanencePaint").Select(i => JsonSerializer.Serialize(i.Arguments[1])));
     }
 }

@@ -200,13 +200,3 @@ public class TextureGraphTests
         Assert.Equal(3, EditorGraphBuilder.Build(graph, null)!.Evaluate(At(0, 0))); // 4 − unwired 1
     }
 }
-public class TgScratch
-{
-    [Fact]
-    public void Dump()
-    {
-        using var ctx = TestApp.NewContext();
-        var cut = ctx.Render<DigitalClay3D.Components.Layout.MainLayout>();
-        System.IO.File.WriteAllText("/tmp/tg/markup.html", cut.Markup);
-    }
-}

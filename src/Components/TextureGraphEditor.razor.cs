@@ -98,6 +98,7 @@ namespace DigitalClay3D.Components
       // Lets a drag of the split edge report the new width through SetSplitWidthPct.
       if (!firstRender) return;
       await _js.InvokeVoidAsync("TextureGraphEditor.attach", _selfRef, svgElementId);
+      await CacheRect();
       // The host learns the layout the editor opens in.
       await _onLayoutChanged.InvokeAsync((_mode == Mode.Split, _splitWidthPct));
     }
@@ -105,7 +106,8 @@ namespace DigitalClay3D.Components
     private (double X, double Y) ScreenToContent(double clientX, double clientY)
       => ((clientX - _rectLeft - _panX) / _zoom, (clientY - _rectTop - _panY) / _zoom);
 
-    // Reads the SVG's screen bounds once per gesture; ScreenToContent measures from them.
+    // Reads the SVG's screen bounds between gestures (never during one, as a drag's grab offset was
+    // measured from them); ScreenToContent measures from them.
     private async Task CacheRect()
     {
       if (_rectCached) return;
@@ -151,6 +153,7 @@ namespace DigitalClay3D.Components
       // Invalidates the cached SVG bounds after a drag, pan or zoom so the next screen-to-content
       // conversion re-reads them.
       _rectCached = false;
+      await CacheRect();
       if (dragged) await LivePreview();
     }
 
@@ -179,16 +182,14 @@ namespace DigitalClay3D.Components
       await LivePreview();
     }
 
-    private async Task OnNodeMouseDown(MouseEventArgs e, EditorNode n)
+    private void OnNodeMouseDown(MouseEventArgs e, EditorNode n)
     {
-      await CacheRect();
       var (cx, cy) = ScreenToContent(e.ClientX, e.ClientY);
       (_draggingNode, _dragNodeId, _dragOffsetX, _dragOffsetY, _selectedNodeId) = (true, n.Id, cx - n.X, cy - n.Y, n.Id);
     }
 
-    private async Task OnCanvasMouseDown(MouseEventArgs e)
+    private void OnCanvasMouseDown(MouseEventArgs e)
     {
-      await CacheRect();
       (_panning, _panMoved, _panStartX, _panStartY, _panStartPanX, _panStartPanY) = (true, false, e.ClientX, e.ClientY, _panX, _panY);
     }
 

@@ -46,7 +46,7 @@ public static class PointCurve
         var t = Math.Clamp((value - min) / (max - min), 0.0, 1.0);
         return curve switch
         {
-            CurveShape.Smooth => t * t * (3.0 - 2.0 * t),
+            CurveShape.Smooth => ProceduralMath.Smoothstep(0.0, 1.0, t),
             CurveShape.Flat => t * t * t * (t * (6.0 * t - 15.0) + 10.0),
             _ => t,
         };

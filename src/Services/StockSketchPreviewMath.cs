@@ -10,11 +10,11 @@ public static class StockSketchPreviewMath
         => (sketch.SurfaceRadiiMm.Count > 0 ? sketch.HeightMm : 0.0, sketch.SurfaceRadiiMm.DefaultIfEmpty(0).Max());
 
     /// <summary>
-    /// The previewed surface at a height ratio and U. The sketch is round, so the radius depends
-    /// on the height only.
+    /// The previewed surface point at a height ratio and U. The sketch is round, so its radius
+    /// depends on the height only.
     /// </summary>
-    public static (double localRMm, double u) SamplePreviewPoint(double heightRatio, double u, StockSketch sketch)
-        => (Interpolate(sketch.SurfaceRadiiMm, heightRatio), u);
+    public static (double localRMm, double heightMm) SamplePreviewPoint(double heightRatio, double u, StockSketch sketch)
+        => (Interpolate(sketch.SurfaceRadiiMm, heightRatio), heightRatio * sketch.HeightMm);
 
     /// <summary>
     /// The smallest base radius allowed at a gear tier: the boundary's narrowest radius divided by

@@ -426,7 +426,7 @@ public partial class MainLayout : IDisposable
     // ── Start-up: licence, settings snapshots, EULA, splash ──
     private readonly CancellationTokenSource _splashCts = new();
 
-    protected override async Task OnInitializedAsync()
+    protected override void OnInitialized()
     {
         License.Reload();
         _settingsSavedPotteryMode = AppSettings.ExperimentalPotteryWheel;
@@ -435,7 +435,8 @@ public partial class MainLayout : IDisposable
         showEulaModal = AppSettings.AcceptedEulaVersion != EulaCurrentVersion;
         if (showEulaModal)
         {
-            try { using var reader = new StreamReader(await FileSystem.OpenAppPackageFileAsync(EulaFileName)); eulaText = await reader.ReadToEndAsync(); }
+            // Read before the first render; app package files open synchronously on the platform.
+            try { using var reader = new StreamReader(FileSystem.OpenAppPackageFileAsync(EulaFileName).GetAwaiter().GetResult()); eulaText = reader.ReadToEnd(); }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { eulaLoadError = $"Couldn't read the licence agreement: {ex.Message}"; }
         }
     }
@@ -685,8 +686,9 @@ public partial class MainLayout : IDisposable
         var temp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".claydesign");
         try
         {
+            await using (var src = e.File.OpenReadStream(MaxClayBytes))
             await using (var fs = File.Create(temp))
-                await e.File.OpenReadStream(MaxClayBytes).CopyToAsync(fs);
+                await src.CopyToAsync(fs);
             model = await FileSvc.LoadModelAsync(temp);
         }
         catch (Exception ex) when (ex is IOException or JsonException)
