@@ -181,6 +181,7 @@ public class ModelPanelTests
         cut.Find(".custom-dropdown-trigger").Click();
         Assert.Empty(cut.FindAll(".custom-dropdown-popover"));
     }
+
     [Fact]
     public void PreviewPaintsOneStripePerCell_ShadedAddsEdgeStroke()
     {
