@@ -12,7 +12,7 @@ namespace DigitalClay3D.Tests;
 
 public class ModelPanelTests
 {
-    private static (BunitContext ctx, IRenderedComponent<MainLayout> cut) Main()
+    private static (BunitContext ctx, IRenderedComponent<MainLayout> cut) RenderMain()
     {
         var ctx = TestApp.NewContext();
         var cut = ctx.Render<MainLayout>();
@@ -38,7 +38,7 @@ public class ModelPanelTests
     [Fact]
     public void TextureDropdownAppliesTypeDefaults_PanelShowsMaterial_PreviewRepaints()
     {
-        var (ctx, cut) = Main();
+        var (ctx, cut) = RenderMain();
         using var _ = ctx;
         Assert.Equal(["0.00", "0.80", "1.00"], Material(cut));
         int paints = Paints(ctx);
@@ -67,7 +67,7 @@ public class ModelPanelTests
     [Fact]
     public void PresetPickerAppliesPreset_UnknownIdChangesNothing()
     {
-        var (ctx, cut) = Main();
+        var (ctx, cut) = RenderMain();
         using var _ = ctx;
         cut.Find(".model-preset").Change("vase");
         Assert.Equal("Preset 'Vase' loaded!", Text(cut, ".status-line"));
@@ -81,7 +81,7 @@ public class ModelPanelTests
     [Fact]
     public void PrintEstimateIsLayersPlusOverhead_NoLayerHeightGivesZero()
     {
-        var (ctx, cut) = Main();
+        var (ctx, cut) = RenderMain();
         using var _ = ctx;
         cut.Find(".model-estimate").Click();
         Assert.Equal("800", Text(cut, ".model-print-time")); // 150 mm / 0.2 mm = 750 layers + 50
@@ -95,7 +95,7 @@ public class ModelPanelTests
     [Fact]
     public void FileNewAppliesDefaults_ChangedDefaultsReachANewSettingsService()
     {
-        var (ctx, cut) = Main();
+        var (ctx, cut) = RenderMain();
         using var _ = ctx;
         cut.Find(".model-preset").Change("vase");
         var settings = ctx.Services.GetRequiredService<AppSettingsService>();
@@ -116,7 +116,7 @@ public class ModelPanelTests
     [Fact]
     public void SteppersEditHeightAndDiameter_StayWithinMinMax_ThenReestimate()
     {
-        var (ctx, cut) = Main();
+        var (ctx, cut) = RenderMain();
         using var _ = ctx;
         IEnumerable<AngleSharp.Dom.IElement> Buttons(int n) => cut.FindAll(".model-size .range-stepper")[n].QuerySelectorAll("button");
         string Value(int n) => cut.FindAll(".model-size .range-stepper-value")[n].TextContent;
@@ -136,7 +136,7 @@ public class ModelPanelTests
     [Fact]
     public void ViewPickerListsModes_PickSetsViewModeAndCloses()
     {
-        var (ctx, cut) = Main();
+        var (ctx, cut) = RenderMain();
         using var _ = ctx;
         cut.Find(".view-picker .menu-title").Click();
         Assert.Equal(Enum.GetNames<VisualizationMode>(), cut.FindAll(".view-picker .menu-item").Select(b => b.TextContent));
@@ -149,7 +149,7 @@ public class ModelPanelTests
     [Fact]
     public void TemplateResetRestoresIdentity()
     {
-        var (ctx, cut) = Main();
+        var (ctx, cut) = RenderMain();
         using var _ = ctx;
         foreach (var (css, v) in new[] { (".tpl-tx", "5"), (".tpl-ty", "-3"), (".tpl-rz", "30"), (".tpl-scale", "2.5") })
             cut.Find(css).Change(v);

@@ -1,7 +1,6 @@
-// Every function that the components call through IJSRuntime. Each area keeps its code between
-// its own markers.
+// Every function that the components call through IJSRuntime, by area.
 
-// ==== model panel ====
+// ── model panel ──
 // Marks every element of the named slider group as active or inactive.
 function slidersActivate(group, active) {
     document.querySelectorAll('[data-slider-group="' + group + '"]')
@@ -31,9 +30,8 @@ function permanencePaint(canvasId, paints) {
         for (let i = 0; i + 3 < r.length; i += 4) ctx.fillRect(r[i], r[i + 1], r[i + 2], r[i + 3]);
     }
 }
-// ==== end ====
 
-// ==== help viewer ====
+// ── help viewer ──
 // Escape closes the help viewer: set(ref) while it is open, clear() once it closes.
 window.dc3dKeydown = (() => {
     let viewer = null;
@@ -45,9 +43,8 @@ window.dc3dKeydown = (() => {
         clear() { viewer = null; },
     };
 })();
-// ==== end ====
 
-// ==== editors ====
+// ── editors ──
 // ProfileEditor hands its reference to these on first render; they keep it.
 for (const name of ['cdRotateSpin', 'cdRotateFlip', 'cdCullFilter'])
     window[name] = { ref: null, register(ref) { window[name].ref = ref; } };
@@ -59,9 +56,8 @@ window.layerCanvasBinder = {
         return [r.left, r.top, r.width, r.height];
     }
 };
-// ==== end ====
 
-// ==== texture graph ====
+// ── texture graph ──
 // The graph editor's split edge: dragging it reports the overlay's new width (percent of its
 // container, docked right) to the component's [JSInvokable] SetSplitWidthPct.
 window.TextureGraphEditor = {
@@ -104,7 +100,4 @@ window.TextureGraphEditor = {
         return [r.left, r.top, r.width, r.height];
     },
 };
-// ==== end ====
 
-// ==== main screen ====
-// ==== end ====
