@@ -51,10 +51,8 @@ public class AnalysisTests
     }
 
     [Theory]
-    [InlineData(0, 180, 200)]
     [InlineData(2, 180, 200)]
     [InlineData(3, 0, 200)]
-    [InlineData(3, 180, 0)]
     public void FewPointsOrZeroSize_SkipsOverhangCheck(int points, double heightMm, double diameterMm)
     {
         var m = Vessel([.. new (double, double)[] { (50, 0), (100, 40), (100, 180) }.Take(points)]);

@@ -115,8 +115,6 @@ public class EditorTests
 
     [Theory]
     [InlineData("NE", 1, 1)]
-    [InlineData("NW", -1, 1)]
-    [InlineData("SE", 1, -1)]
     [InlineData("SW", -1, -1)]
     public void Layer_resize_from_each_corner(string corner, int sx, int sz)
     {

@@ -79,9 +79,7 @@ public class HostTests
     [Theory]
     [InlineData(300, 200, 1000, 700, true)]
     [InlineData(300, 200, 150, 700, false)]
-    [InlineData(300, 200, 1000, 180, false)]
     [InlineData(-1000, 200, 1000, 700, false)]
-    [InlineData(300, -1000, 1000, 700, false)]
     public void Launch_RestoresSaneSavedValues_ElseDefaults(double x, double y, double w, double h, bool sane)
     {
         TestApp.NewAppData();

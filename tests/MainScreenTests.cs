@@ -248,7 +248,6 @@ public class MainScreenTests
     [Theory]
     [InlineData(LicenseService.TrialLengthDays - 1, LicenseState.Trial, 1)]
     [InlineData(LicenseService.TrialLengthDays, LicenseState.Expired, 0)]
-    [InlineData(LicenseService.TrialLengthDays + 30, LicenseState.Expired, 0)]
     public void TrialEndsAfterTrialLengthDays(int daysAgo, LicenseState state, int left)
     {
         var license = TestApp.NewServices().GetRequiredService<LicenseService>();

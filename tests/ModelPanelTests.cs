@@ -16,7 +16,7 @@ public class ModelPanelTests
     {
         var ctx = TestApp.NewContext();
         var cut = ctx.Render<MainLayout>();
-        // A fresh install loads the licence agreement first; the screen re-renders once it is read.
+        // A fresh install shows the licence agreement, read in OnInitialized.
         cut.WaitForAssertion(() => Assert.True(cut.Find(".eula-text").TextContent != "" || cut.FindAll(".eula-error").Count > 0));
         return (ctx, cut);
     }

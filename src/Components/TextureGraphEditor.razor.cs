@@ -111,7 +111,7 @@ namespace DigitalClay3D.Components
     private async Task CacheRect()
     {
       if (_rectCached) return;
-      var r = await _js.InvokeAsync<double[]>("TextureGraphEditor.rect", svgElementId);
+      var r = await _js.InvokeAsync<double[]>("layerCanvasBinder.getRect", svgElementId);
       if (r is { Length: 4 }) (_rectLeft, _rectTop, _rectWidth, _rectHeight) = (r[0], r[1], r[2], r[3]);
       _rectCached = true;
     }
@@ -150,8 +150,8 @@ namespace DigitalClay3D.Components
       _draggingNode = false;
       _dragNodeId = null;
       _panning = false;
-      // Invalidates the cached SVG bounds after a drag, pan or zoom so the next screen-to-content
-      // conversion re-reads them.
+      // Invalidates the cached SVG bounds after a drag, pan or zoom and re-reads them here, between
+      // gestures.
       _rectCached = false;
       await CacheRect();
       if (dragged) await LivePreview();

@@ -10,10 +10,7 @@ public record LMaterial(double R, double G, double B);
 /// <summary>
 /// Display colour, 8-bit sRGB channels.
 /// </summary>
-public record Rgb(byte R, byte G, byte B)
-{
-    public string Hex => $"#{R:x2}{G:x2}{B:x2}";
-}
+public record Rgb(byte R, byte G, byte B);
 
 /// <summary>
 /// Converts between a "#rrggbb" hex colour, the linear material value and the display colour.

@@ -14,5 +14,4 @@ public class RootComponent
 {
     public string? Selector { get; set; }
     public Type? ComponentType { get; set; }
-    public IDictionary<string, object?>? Parameters { get; set; }
 }

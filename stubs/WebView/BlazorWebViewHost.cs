@@ -19,7 +19,7 @@ static class BlazorWebViewHost
         var window = ((Application)platformApp.Application).Windows[0];
         var view = window.GetVisualTreeDescendants().OfType<BlazorWebView>().First();
         var hostPage = view.HostPage!;
-        var roots = view.RootComponents.Select(r => (r.Selector!, r.ComponentType!, Id: r.ComponentType!.FullName!, r.Parameters)).ToList();
+        var roots = view.RootComponents.Select(r => (r.Selector!, r.ComponentType!, Id: r.ComponentType!.FullName!)).ToList();
 
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions
         {
@@ -32,15 +32,15 @@ static class BlazorWebViewHost
         builder.WebHost.UseUrls($"http://127.0.0.1:{Environment.GetEnvironmentVariable("MAUI_BLAZOR_PORT") ?? "5000"}");
         builder.Services.AddServerSideBlazor(o =>
         {
-            foreach (var (_, type, id, _) in roots)
+            foreach (var (_, type, id) in roots)
                 o.RootComponents.RegisterForJavaScript(type, id);
         });
         builder.Services.AddMauiAppServices(platformApp.Services);
 
         var web = builder.Build();
         web.UseStaticFiles();
-        web.MapGet("/_framework/blazor.webview.js", () => Results.Content(StartScript(roots.Select(r => new
-            { selector = r.Item1, id = r.Id, parameters = r.Parameters ?? new Dictionary<string, object?>() })), "text/javascript"));
+        web.MapGet("/_framework/blazor.webview.js", () => Results.Content(StartScript(roots.Select(r => new { selector = r.Item1, id = r.Id })),
+            "text/javascript"));
         web.MapGet("/_framework/blazor.server.js", () => Results.Stream(
             typeof(BlazorWebViewHost).Assembly.GetManifestResourceStream("blazor.server.js")!, "text/javascript"));
         // Held open so the page's load event waits until the root components have rendered.
@@ -69,7 +69,7 @@ static class BlazorWebViewHost
               for (const root of {{JsonSerializer.Serialize(roots)}}) {
                 const el = document.querySelector(root.selector);
                 el.innerHTML = '';
-                await Blazor.rootComponents.add(el, root.id, root.parameters);
+                await Blazor.rootComponents.add(el, root.id, {});
               }
             } finally {
               hold.src = 'data:,';

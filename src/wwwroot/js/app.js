@@ -92,12 +92,5 @@ window.TextureGraphEditor = {
         window.removeEventListener('pointerup', s.up);
         this._state = null;
     },
-    // [left, top, width, height] of an element on screen.
-    rect(id) {
-        const el = document.getElementById(id);
-        if (!el) return null;
-        const r = el.getBoundingClientRect();
-        return [r.left, r.top, r.width, r.height];
-    },
 };
 
