@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 
 namespace Microsoft.AspNetCore.Components.WebView.Maui;
 
@@ -49,6 +50,12 @@ static class BlazorWebViewHost
             try { await Task.Delay(TimeSpan.FromSeconds(15), context.RequestAborted); }
             catch (OperationCanceledException) { }
         });
+        // The browser window is the app's window: the start script reports its frame on each resize, as
+        // the platform does for a native window (one at a time, as on its UI thread).
+        web.MapPost("/_framework/maui-frame", (double x, double y, double w, double h) =>
+        {
+            lock (window) ((IWindow)window).FrameChanged(new Rect(x, y, w, h));
+        });
         web.MapBlazorHub();
         web.MapFallbackToFile(Path.GetFileName(hostPage));
         web.Run();
@@ -56,6 +63,8 @@ static class BlazorWebViewHost
 
     static string StartScript(object roots) => $$"""
         (() => {
+          addEventListener('resize', () => fetch(
+            `_framework/maui-frame?x=${screenX}&y=${screenY}&w=${outerWidth}&h=${outerHeight}`, { method: 'POST' }));
           const hold = document.createElement('img');
           hold.hidden = true;
           hold.src = '_framework/maui-loading';
