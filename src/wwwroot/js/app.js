@@ -49,6 +49,13 @@ window.dc3dKeydown = (() => {
 for (const name of ['cdRotateSpin', 'cdRotateFlip', 'cdCullFilter'])
     window[name] = { ref: null, register(ref) { window[name].ref = ref; } };
 
+// A press in an editor's canvas captures the pointer on the pressed element, so the moves and the
+// release that ends a drag reach the editor even outside its SVG. Node fields keep the pointer.
+document.addEventListener('pointerdown', e => {
+    if (e.target.closest('.profile-canvas, .layer-canvas, .tge-canvas') && !e.target.closest('foreignObject'))
+        e.target.setPointerCapture(e.pointerId);
+});
+
 // On-screen rect of an editor's SVG, as [left, top, width, height].
 window.layerCanvasBinder = {
     getRect(id) {
