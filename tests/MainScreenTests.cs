@@ -75,6 +75,12 @@ public class MainScreenTests
         Assert.Contains("\"AcceptedEulaVersion\":\"1.0\"", File.ReadAllText(SettingsFile));
         using var next = Restart();
         Assert.Empty(next.Render<MainLayout>().FindAll(".eula-modal"));
+        using var unwritable = TestApp.NewContext();
+        Directory.CreateDirectory(SettingsFile);
+        var eula = unwritable.Render<MainLayout>();
+        eula.Find(".eula-agree-box").Change(true);
+        eula.Find(".eula-agree").Click();
+        Assert.Empty(eula.FindAll(".eula-modal"));
     }
 
     [Fact]

@@ -343,7 +343,8 @@ public partial class MainLayout : IDisposable
         AppSettings.RecordEulaAcceptance(EulaCurrentVersion, AppVersion);
         // Mark the T&C as shown.
         AppSettings.TermsAndConditionsShown = true;
-        AppSettings.SaveToFileQuietly();
+        try { AppSettings.SaveToFileQuietly(); }
+        catch (Exception ex) { Console.WriteLine($"[MainLayout] Failed to persist the agreement: {ex.Message}. Kept in memory for this session only."); }
     }
 
     private void HelpQuickStart() => OpenInfoModal(Loc["Help.QuickStart"], Loc["Help.QuickStartBody"]);
