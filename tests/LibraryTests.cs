@@ -86,7 +86,7 @@ public class LibraryTests
         void Menu(string title, string item)
         {
             cut.FindAll(".menu-title").First(b => b.TextContent.Trim() == title).Click();
-            cut.FindAll(".menu-item").First(b => b.TextContent.Trim().StartsWith(item)).Click();
+            cut.WaitForAssertion(() => cut.FindAll(".menu-item").First(b => b.TextContent.Trim().StartsWith(item)).Click());
         }
         async Task<string> ExportedName(string stem)
         {
