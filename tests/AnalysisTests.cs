@@ -48,6 +48,10 @@ public class AnalysisTests
         Assert.True(r.WillCollapse);
         Assert.True(r.StabilityScore < 50);
         Assert.All(Overhangs(r), w => Assert.InRange(w.HeightPosition, 140 / 180.0, 1));
+
+        // A steep flare low on the form under a gentle one at the top: the squeeze check reads the steep one.
+        var low = Overhangs(Analyse(Vessel((50, 0), (100, 30), (100, 170), (102, 180)))).Single(w => w.TargetFamily == SqueezeVolume);
+        Assert.InRange(low.HeightPosition, 0, 30 / 180.0);
     }
 
     [Theory]

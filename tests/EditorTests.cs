@@ -131,5 +131,13 @@ public class EditorTests
         Assert.Equal((0.09, 0.075), (Math.Round(p.Width, 9), Math.Round(p.Height, 9)));
         cut.Find("svg").PointerMove(Sk(0.5 + sx * 3, 0.5 + sz * 3));
         Assert.Equal((1.0, 1.0), (p.Width, p.Height));
+        cut.Find("svg").PointerUp();
+
+        // The canvas has moved 100 px right: the next resize starts from where the pointer now is on it.
+        ctx.JSInterop.Setup<double[]>("layerCanvasBinder.getRect", _ => true).SetResult([110, 20, 720, 720]);
+        PointerEventArgs Moved(PointerEventArgs e) => new() { ClientX = e.ClientX + 100, ClientY = e.ClientY };
+        cut.Find($".layer-handle[data-corner={corner}]").PointerDown(Moved(Sk(0.5, 0.5)));
+        cut.Find("svg").PointerMove(Moved(Sk(0.5 - sx * 0.1, 0.5 - sz * 0.1)));
+        Assert.Equal((0.9, 0.9), (Math.Round(p.Width, 9), Math.Round(p.Height, 9)));
     }
 }

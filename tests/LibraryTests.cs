@@ -75,6 +75,12 @@ public class LibraryTests
         Assert.True(await lib.DeleteAsync(bowl.ProjectPath));
         Assert.Equal(["Cup a_b.claydesign"], Directory.GetFiles(lib.FolderPath).Select(Path.GetFileName));
         Assert.True(await lib.DeleteAsync(bowl.ProjectPath));
+
+        // A truncated file is listed as Uncategorized beside the others, and does not open.
+        await File.WriteAllTextAsync(Path.Combine(lib.FolderPath, "Broken.claydesign"), "{\"Name\":");
+        list = await lib.ListAsync();
+        Assert.Equal([("Broken", "Uncategorized"), ("Cup a_b", "Cups")], list.Select(e => (e.Name, e.Category)));
+        Assert.Null(await lib.LoadModelAsync(list[0]));
     }
 
     [Fact]

@@ -200,6 +200,12 @@ public class MainScreenTests
         }
         using var next = Restart();
         Assert.True(next.Services.GetRequiredService<AppSettingsService>().ExperimentalPotteryWheel);
+        // A file without one of the enabled sets still restores the rest.
+        var json = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(SettingsFile))!.AsObject();
+        json.Remove("EnabledStampPatterns");
+        File.WriteAllText(SettingsFile, json.ToJsonString());
+        using (var third = Restart())
+            Assert.True(third.Services.GetRequiredService<AppSettingsService>().ExperimentalPotteryWheel);
         var again = next.Render<MainLayout>();
         OpenSettings(again);
         Assert.True(again.Find(".exp-pottery").HasAttribute("checked"));

@@ -45,7 +45,8 @@ public class ModelPanelTests
 
         Pick(cut, 0, "1D");
         Assert.Equal(["0.00", "0.80", "0.30"], Material(cut)); // SmoothSymmetric
-        Assert.Contains(ctx.JSInterop.Invocations, i => i.Identifier == "slidersActivate" && (string)i.Arguments[0]! == "TextureDimension");
+        var sliders = ctx.JSInterop.Invocations.Last(i => i.Identifier == "slidersActivate");
+        Assert.Equal(new object?[] { "TextureDimension", false }, sliders.Arguments);
         Assert.Empty(cut.FindAll(".custom-dropdown-popover"));
 
         Pick(cut, 1, "GlazePeak");
@@ -61,6 +62,7 @@ public class ModelPanelTests
         Pick(cut, 0, "2D");
         Assert.Equal(["0.10", "0.80", "0.50"], Material(cut));
         Assert.Equal(Texture2DType.Contour, cut.FindComponent<PatternPreview>().Instance.Type2D);
+        Assert.Equal(true, ctx.JSInterop.Invocations.Last(i => i.Identifier == "slidersActivate").Arguments[1]);
 
     }
 

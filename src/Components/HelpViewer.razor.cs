@@ -72,8 +72,9 @@ public partial class HelpViewer : IDisposable
             var markdown = await Docs.GetMarkdownAsync(c.Slug);
             _html = await Task.Run(() => DocumentationService.MarkdownToHtml(markdown));
         }
-        catch
+        catch (Exception ex)
         {
+            Console.WriteLine($"[HelpViewer] Failed to render help chapter '{c.Slug}': {ex.Message}");
             _html = "<div class='help-empty'>Error rendering documentation. Please check the application logs.</div>";
         }
         finally
@@ -92,9 +93,9 @@ public partial class HelpViewer : IDisposable
 
     private async Task Close()
     {
-        // With no listener bound, the overlay hides itself, though a parent that later re-renders
-        // will reset Visible from its own value.
-        if (!OnClosed.HasDelegate) Visible = false;
+        // With no listener bound, the overlay hides itself and re-renders (a call from JS does not
+        // re-render by itself), though a parent that later re-renders will reset Visible from its own value.
+        if (!OnClosed.HasDelegate) { Visible = false; StateHasChanged(); }
         else await OnClosed.InvokeAsync();
     }
 

@@ -79,6 +79,10 @@ public partial class MultiObjectLayerEditor : ComponentBase
 
     private async Task BeginResize(int index, ResizeCorner corner, Microsoft.AspNetCore.Components.Web.PointerEventArgs e)
     {
+        // getRect is read as [left, top, width, height] in that order. It is read before the drag
+        // starts, so the start point below and the later moves are converted through it.
+        var rect = await JS.InvokeAsync<double[]>("layerCanvasBinder.getRect", svgElementId);
+        rectLeft = rect[0]; rectTop = rect[1]; rectWidth = rect[2]; rectHeight = rect[3]; rectCached = true;
         SelectedIndex = index;
         draggingIndex = index;
         dragKind = corner switch
@@ -90,16 +94,11 @@ public partial class MultiObjectLayerEditor : ComponentBase
         };
         var shape = Layer.Primitives[index];
         dragStartW = shape.Width; dragStartH = shape.Height;
-        // The pointer is converted using the rect cached from an earlier call; the fresh rect
-        // below only applies to later moves.
         var pt = AddPatternModal.Vm.LayerClientToSketch(e.ClientX, e.ClientY, rectLeft, rectTop, rectWidth, rectHeight);
         dragStartX = pt.X; dragStartZ = pt.Z;
-        // getRect is read as [left, top, width, height] in that order.
-        var rect = await JS.InvokeAsync<double[]>("layerCanvasBinder.getRect", svgElementId);
-        rectLeft = rect[0]; rectTop = rect[1]; rectWidth = rect[2]; rectHeight = rect[3]; rectCached = true;
     }
 
-    // Caches the rect on first render too, so the first resize converts its start point through it.
+    // Caches the rect on first render too; each drag reads it again as it starts.
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
         if (firstRender) await CacheRect();

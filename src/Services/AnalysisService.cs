@@ -86,9 +86,10 @@ public partial class AnalysisService
         double maxDepthWorld = 0;       // the same ledge, expressed as a radial depth in world units
         // Starts mid-height so a message still has a position when no band beats zero.
         double worstT = 0.5;
-        // Declared outside the loop so the SqueezeVolume case sees the slope of the last band that
-        // produced a tangent.
+        // The slope of the current band, and that of the worst band, which the SqueezeVolume case
+        // reads.
         double dRdY = 0;
+        double worstDRdY = 0;
 
         for (int i = 0; i < sampleCount; i++)
         {
@@ -115,6 +116,7 @@ public partial class AnalysisService
             if (overhangFraction > maxOverhangFraction)
             {
                 maxOverhangFraction = overhangFraction;
+                worstDRdY = dRdY;
                 // Records the band midpoint; with 96 bands the first band's midpoint is about
                 // 0.005.
                 worstT = (t0 + t1) / 2;
@@ -192,7 +194,7 @@ public partial class AnalysisService
                 // Massive volumetric displacement - slope magnitude and steepness alone are fine, but
                 // once the ledge is thinner than the extrusion line width the displaced clay forms a
                 // cusp the next layer squashes flat. See PrinterAgent.SqueezeMinLedgeFraction.
-                if (PrinterAgent.ExceedsSqueezeLedgeFloor(dRdY, height))
+                if (PrinterAgent.ExceedsSqueezeLedgeFloor(worstDRdY, height))
                 {
                     warnings.Add(new AnalysisWarning
                     {

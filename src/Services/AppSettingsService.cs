@@ -148,9 +148,8 @@ public sealed partial class AppSettingsService
             // Runs after all copies, so a marker read from the file never survives in memory.
             foreach (string key in new[] { KeyEnabledStampPatterns, KeyEnabledRollerPatterns, KeyEnabledProfileTemplates, KeyEnabledCrossSectionTemplates })
             {
-                // The indexer throws if a key is absent, so this relies on all four keys being
-                // present by now.
-                if (_memStore[key] is string s && s == ShapeSetUnsetSentinel)
+                // A set the file does not hold has no entry, so it is looked up, not indexed.
+                if (_memStore.TryGetValue(key, out var v) && v is string s && s == ShapeSetUnsetSentinel)
                     _memStore.Remove(key);
             }
         }

@@ -57,7 +57,10 @@ public class LibraryService
             row.ModifiedAt = File.GetLastWriteTimeUtc(claydesign);
 
             var json = await File.ReadAllTextAsync(claydesign, ct).ConfigureAwait(false);
-            var model = await Task.Run(() => JsonSerializer.Deserialize<CeramicModel>(json), ct).ConfigureAwait(false);
+            // A file that is not a readable design is still listed, as Uncategorized.
+            CeramicModel? model = null;
+            try { model = await Task.Run(() => JsonSerializer.Deserialize<CeramicModel>(json), ct).ConfigureAwait(false); }
+            catch (JsonException) { }
             row.Category = model?.TemplateCategory is { Length: > 0 } cat ? cat : "Uncategorized";
 
             list.Add(row);
@@ -76,7 +79,8 @@ public class LibraryService
 #else
         if (!File.Exists(entry.ProjectPath)) return null;
         var json = await File.ReadAllTextAsync(entry.ProjectPath);
-        return JsonSerializer.Deserialize<CeramicModel>(json, JsonOpts);
+        try { return JsonSerializer.Deserialize<CeramicModel>(json, JsonOpts); }
+        catch (JsonException) { return null; }
 #endif
     }
 

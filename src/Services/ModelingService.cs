@@ -45,8 +45,9 @@ public class ModelingService
 			double si = Math.Sin(a);
 			vertices.AddRange([rInner * c, y, rInner * si]);
 		}
+		// Wound centre, s+1, s: the reverse of the bottom disk, so the inner floor faces up.
 		for (int s = 0; s < segments; s++)
-			indices.AddRange([centerIdx, ring0 + s, ring0 + s + 1]);
+			indices.AddRange([centerIdx, ring0 + s + 1, ring0 + s]);
 	}
 
 	/// <summary>

@@ -483,7 +483,7 @@ public partial class MainLayout : IDisposable
     private static readonly DropdownItem<string>[] TextureDimensionItems = [new DropdownItem<string>("1D", "1d"), new DropdownItem<string>("2D", "2d")];
     private void OnTextureDimensionChanged()
     {
-        _ = JS.InvokeVoidAsync("slidersActivate", "TextureDimension", textureDimension == "3d");
+        _ = JS.InvokeVoidAsync("slidersActivate", "TextureDimension", textureDimension == "2d");
         if (textureDimension == "2d")
             ApplyTextureDefaults(model.Texture.Type2D);
         else
