@@ -57,6 +57,16 @@ public class ClayonImportTests
         Assert.Contains(r.Warnings, w => w.Contains("scale"));
     }
 
+    [Fact]
+    public void The_alternate_wall_convention_shifts_the_heights()
+    {
+        var r = Service().TryImportText(Valid.Replace("\"is evaluated at\": 1.0", "\"is evaluated at\": 1.5"), "vase.clayon", "Creality");
+
+        Assert.NotNull(r);
+        Assert.Equal(75 * ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution, r.Model.RevolutionProfile[2].Y, 6);
+        Assert.DoesNotContain(r.Warnings, w => w.Contains("'is evaluated at'"));
+    }
+
     [Theory]
     [InlineData("""{ "printerSettings": {} }""", "Chosen Shape is missing")]
     [InlineData("""{ "printerSettings": {}, "chosenShape": [1] }""", "Chosen Shape is missing")]

@@ -47,6 +47,14 @@ public class TextureGraphTests
         Assert.Equal(expected, g.Evaluate(At(0, 0)));
     }
 
+    [Fact]
+    public void Math_blend_weighs_A_against_B()
+    {
+        var blend = new MathNode { Operation = MathOp.Blend, A = new ConstantNode { Value = 3 }, B = new ConstantNode { Value = 2 },
+            Weight = new ConstantNode { Value = 0.25 } };
+        Assert.Equal(2.75, blend.Evaluate(At(0, 0)));
+    }
+
     [Theory]
     [InlineData("'remap','Numbers':{'OutMax':10}", 0.5, 5)]
     [InlineData("'threshold'", 0.5, 0.5)]

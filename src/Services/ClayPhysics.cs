@@ -16,6 +16,6 @@ public static class ClayPhysics
     public const double JsToleranceTestApexShift = 2.5;
     /// <summary>"is evaluated at" value of a body built by the full-resolution C# build.</summary>
     public const double CsTwistApexShiftFullResolution = 2.0;
-    /// <summary>The wall convention a full-resolution body's heights are rescaled to.</summary>
+    /// <summary>The alternate wall convention; its bodies' heights are scaled by this over the full-resolution value.</summary>
     public const double WallConventionND = 1.5;
 }

@@ -159,7 +159,7 @@ public partial class ClayonImportService
         double lateral = shape.TryGetProperty("resolution", out var resEl) ? GeometryUtil.GetDoubleOrDefault(resEl, "lateral", 0) : 0;
         double apicalSmooth = shape.TryGetProperty("resolution", out var resEl2) ? GeometryUtil.GetDoubleOrDefault(resEl2, "apical smoothness", 0) : 0;
         // The segment count is at least 1, taken from the larger of lateral and apical smoothness.
-        SetProfileFromPoints(model, SegmentCount: Math.Max(1, (int)Math.Round(Math.Max(lateral, apicalSmooth))), InteriorClamps: shape.TryGetProperty("interior clamps", out var clampsEl) ? clampsEl : ClampRowDefaults(), MaxZ: maxZ, ApexShift: Math.Abs(apex - 2) < 1e-9 ? ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution : 1, BodyEval: shape.TryGetProperty("body", out var bodyEl) ? bodyEl : default, Diameter: diameter);
+        SetProfileFromPoints(model, SegmentCount: Math.Max(1, (int)Math.Round(Math.Max(lateral, apicalSmooth))), InteriorClamps: shape.TryGetProperty("interior clamps", out var clampsEl) ? clampsEl : ClampRowDefaults(), MaxZ: maxZ, ApexShift: Math.Abs(apex - 1.5) < 1e-9 ? ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution : 1, BodyEval: shape.TryGetProperty("body", out var bodyEl) ? bodyEl : default, Diameter: diameter);
     }
 
     /// <summary>

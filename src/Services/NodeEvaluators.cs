@@ -22,6 +22,8 @@ public class MathNode : TextureNode
             MathOp.Multiply => a * c,
             MathOp.Minimum => Math.Min(a, c),
             MathOp.Maximum => Math.Max(a, c),
+            // Weight 0 gives A and 1 gives B.
+            MathOp.Blend => a + (c - a) * (Weight?.Evaluate(ctx) ?? 0.0),
             _ => a,
         };
     }

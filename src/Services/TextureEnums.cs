@@ -8,6 +8,7 @@ public enum MathOp
     Multiply,
     Minimum,
     Maximum,
+    Blend,
 }
 
 /// <summary>A direction on the surface: up the height (0..1) or around the circumference (U, 0..1).</summary>
