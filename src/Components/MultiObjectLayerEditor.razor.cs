@@ -50,27 +50,26 @@ public partial class MultiObjectLayerEditor : ComponentBase
                 break;
             case DragKind.ResizeNE: case DragKind.ResizeNW: case DragKind.ResizeSE: case DragKind.ResizeSW:
             {
-                var shape = p;
                 // Each axis can shrink by at most half its current size per pointer event. For
                 // example, a width of 40 can drop no lower than 20 on this move.
-                double halfExtent = shape.Width / 2;
+                double halfExtent = p.Width / 2;
                 if (dragKind == DragKind.ResizeNE || dragKind == DragKind.ResizeSE)
-                    shape.Width = Math.Max(halfExtent, dragStartW + pt.X - dragStartX);
+                    p.Width = Math.Max(halfExtent, dragStartW + pt.X - dragStartX);
                 else
-                    shape.Width = Math.Max(halfExtent, dragStartW + dragStartX - pt.X);
+                    p.Width = Math.Max(halfExtent, dragStartW + dragStartX - pt.X);
 
-                halfExtent = shape.Height / 2;
+                halfExtent = p.Height / 2;
                 // NE and NW grow height as the pointer's Z increases past the start; SE and SW
                 // grow it as Z decreases.
                 if (dragKind == DragKind.ResizeNE || dragKind == DragKind.ResizeNW)
-                    shape.Height = Math.Max(halfExtent, dragStartH + pt.Z - dragStartZ);
+                    p.Height = Math.Max(halfExtent, dragStartH + pt.Z - dragStartZ);
                 else
-                    shape.Height = Math.Max(halfExtent, dragStartH + dragStartZ - pt.Z);
+                    p.Height = Math.Max(halfExtent, dragStartH + dragStartZ - pt.Z);
 
                 // The final size is capped to the sketch dimensions, so a shape can never be
                 // larger than the sketch area.
-                shape.Width = Math.Clamp(shape.Width, 0, Layer.Sketch.Width);
-                shape.Height = Math.Clamp(shape.Height, 0, Layer.Sketch.Height);
+                p.Width = Math.Clamp(p.Width, 0, Layer.Sketch.Width);
+                p.Height = Math.Clamp(p.Height, 0, Layer.Sketch.Height);
                 break;
             }
         }

@@ -32,8 +32,8 @@ public partial class PatternPreview : ComponentBase
 
     protected override async Task OnAfterRenderAsync(bool firstRender)
     {
-        System.Nullable<Texture1DType> type1D = Type1D;
-        System.Nullable<Texture2DType> type2D = Type2D;
+        Texture1DType? type1D = Type1D;
+        Texture2DType? type2D = Type2D;
         int size = Size;
         double cells = Cells;
         bool shaded = Shaded;

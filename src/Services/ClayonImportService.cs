@@ -3,7 +3,6 @@ using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 using DigitalClay3D.Models;
-using DigitalClay3D.Services;
 
 namespace DigitalClay3D.Services;
 
@@ -124,7 +123,6 @@ public partial class ClayonImportService
         if (scale[0] > ClayPhysics.MaxAxisUnits || scale[2] > ClayPhysics.MaxAxisUnits || scale[1] > ClayPhysics.MaxHeightUnits)
             warnings.Add($"Chosen Shape's scale ([{scale[0]}, {scale[1]}, {scale[2]}]) exceeds this ruleset's max dimensions ({CeramicModel.RadiusMinMm}-{CeramicModel.RadiusMaxMm} mm diameter, {CeramicModel.HeightMinMm}-{CeramicModel.HeightMaxMm} mm height); clamped.");
 
-        double maxZ = ClayPhysics.MaxAxisUnits;
         // Only the z-axis scale sets the diameter; a larger x scale just triggers the warning
         // above.
         float diameter = (float)Math.Clamp(scale[2], CeramicModel.RadiusMinMm, CeramicModel.RadiusMaxMm);
@@ -159,7 +157,7 @@ public partial class ClayonImportService
         double lateral = shape.TryGetProperty("resolution", out var resEl) ? GeometryUtil.GetDoubleOrDefault(resEl, "lateral", 0) : 0;
         double apicalSmooth = shape.TryGetProperty("resolution", out var resEl2) ? GeometryUtil.GetDoubleOrDefault(resEl2, "apical smoothness", 0) : 0;
         // The segment count is at least 1, taken from the larger of lateral and apical smoothness.
-        SetProfileFromPoints(model, SegmentCount: Math.Max(1, (int)Math.Round(Math.Max(lateral, apicalSmooth))), InteriorClamps: shape.TryGetProperty("interior clamps", out var clampsEl) ? clampsEl : ClampRowDefaults(), MaxZ: maxZ, ApexShift: Math.Abs(apex - 1.5) < 1e-9 ? ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution : 1, BodyEval: shape.TryGetProperty("body", out var bodyEl) ? bodyEl : default, Diameter: diameter);
+        SetProfileFromPoints(model, SegmentCount: Math.Max(1, (int)Math.Round(Math.Max(lateral, apicalSmooth))), InteriorClamps: shape.TryGetProperty("interior clamps", out var clampsEl) ? clampsEl : ClampRowDefaults(), MaxZ: ClayPhysics.MaxAxisUnits, ApexShift: Math.Abs(apex - 1.5) < 1e-9 ? ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution : 1, BodyEval: shape.TryGetProperty("body", out var bodyEl) ? bodyEl : default, Diameter: diameter);
     }
 
     /// <summary>

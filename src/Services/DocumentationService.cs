@@ -52,11 +52,10 @@ public class DocumentationService
             var url = System.Text.Json.JsonSerializer.Serialize($"help/{slug}.md");
             // The script never throws; fetch errors come back as ok=false with status 0 and the
             // error text in t.
-            var jsonTask = _js.InvokeAsync<string>(
+            var json = await _js.InvokeAsync<string>(
                 "eval",
                 $"(async()=>{{try{{const r=await fetch({url});const t=await r.text();return JSON.stringify({{ok:r.ok,s:r.status,t}})}}catch(e){{return JSON.stringify({{ok:false,s:0,t:String(e)}})}}}})()"
             );
-            var json = await jsonTask;
             // An empty reply parses as an empty object, which gives ok=false, status 0 and empty
             // content.
             if (string.IsNullOrWhiteSpace(json)) json = "{}";

@@ -97,8 +97,8 @@ public static partial class NodeTypeRegistry
                 Options = new[] { "Add", "Subtract", "Multiply", "Minimum", "Maximum" } } },
             Build = (en, p) => new MathNode
             {
-                A = p(TextureGraphIo.SockHex("A")) as TN ?? new ConstantNode { Value = 1.0 },
-                B = p(TextureGraphIo.SockHex("B")) as TN ?? new ConstantNode { Value = 1.0 },
+                A = p(TextureGraphIo.SockHex("A")) ?? new ConstantNode { Value = 1.0 },
+                B = p(TextureGraphIo.SockHex("B")) ?? new ConstantNode { Value = 1.0 },
                 Operation = en.Choice("Op", "Add", v => v switch
                 {
                     "Subtract" => MathOp.Subtract,
@@ -125,7 +125,7 @@ public static partial class NodeTypeRegistry
             },
             Build = (en, p) => new RemapNode
             {
-                Input = p(TextureGraphIo.SockHex("In")) as TN ?? new ConstantNode { Value = 0.0 },
+                Input = p(TextureGraphIo.SockHex("In")) ?? new ConstantNode { Value = 0.0 },
                 InMin = en.Num("InMin"), InMax = en.Num("InMax", defaultValue: 1.0),
                 OutMin = en.Num("OutMin"), OutMax = en.Num("OutMax", defaultValue: 1.0),
             },
@@ -144,7 +144,7 @@ public static partial class NodeTypeRegistry
             },
             Build = (en, p) => new ThresholdNode
             {
-                Input = p(TextureGraphIo.SockHex("In")) as TN ?? new ConstantNode { Value = 0.0 },
+                Input = p(TextureGraphIo.SockHex("In")) ?? new ConstantNode { Value = 0.0 },
                 Edge = en.Num("Edge", 0.5),
                 Softness = en.Num("Softness", 0.05),
             },
@@ -165,7 +165,7 @@ public static partial class NodeTypeRegistry
             },
             Build = (en, p) => new MaskBandNode
             {
-                Input = p(TextureGraphIo.SockHex("In")) as TN ?? new ConstantNode { Value = 1.0 },
+                Input = p(TextureGraphIo.SockHex("In")) ?? new ConstantNode { Value = 1.0 },
                 Start = en.Num("Start", 0.35), End = en.Num("End", 0.65),
                 FadeIn = en.Num("FadeIn", 0.08), FadeOut = en.Num("FadeOut", 0.12),
             },
@@ -186,7 +186,7 @@ public static partial class NodeTypeRegistry
             },
             Build = (en, p) => new PowerEnvelopeNode
             {
-                Input = p(TextureGraphIo.SockHex("In")) as TN ?? new ConstantNode { Value = 1.0 },
+                Input = p(TextureGraphIo.SockHex("In")) ?? new ConstantNode { Value = 1.0 },
                 Start = en.Num("Start"), End = en.Num("End", 1.0),
                 Along = en.Choice("Along", "Height", v => v == "Circumference" ? SurfaceAxis.Circumference : SurfaceAxis.Height),
                 Power = en.Num("Power", 6.0),
@@ -202,7 +202,7 @@ public static partial class NodeTypeRegistry
             Numbers = { new NodeParam { Key = "Exponent", Label = "Exp", Default = 2.0, Min = 0.1, Max = 6, Step = 0.1 } },
             Build = (en, p) => new PowerNode
             {
-                Input = p(TextureGraphIo.SockHex("In")) as TN ?? new ConstantNode { Value = 1.0 },
+                Input = p(TextureGraphIo.SockHex("In")) ?? new ConstantNode { Value = 1.0 },
                 Exponent = en.Num("Exponent", 2.0),
             },
         },
@@ -293,21 +293,16 @@ public static partial class NodeTypeRegistry
                 new NodeParam { Key = "Persistence", Label = "Persist", Default = 0.5, Min = 0, Max = 1, Step = 0.05 },
                 new NodeParam { Key = "Seed", Label = "Seed", Default = 1, Min = 0, Max = 999, Step = 1 },
             },
-            Build = (en, _) =>
+            Build = (en, _) => new NoiseNode
             {
-                // Built in a block so further setup can go between construction and return.
-                var nn = new NoiseNode
-                {
-                    Frequency = en.Num("Frequency", 6.0),
-                    Octaves = (int)en.Num("Octaves", 3),
-                    Persistence = en.Num("Persistence", 0.5),
-                    Seed = (int)en.Num("Seed", 1),
-                    AlongA = en.Choice("AlongA", "Circumference", v => v == "Height" ? SurfaceAxis.Height : SurfaceAxis.Circumference),
-                    AlongB = en.Choice("AlongB", "Height", v => v == "Height" ? SurfaceAxis.Height : SurfaceAxis.Circumference),
-                    TileA = en.Choices.GetValueOrDefault("TileA", "Yes") != "No",
-                    TileB = en.Choices.GetValueOrDefault("TileB", "No") == "Yes",
-                };
-                return nn;
+                Frequency = en.Num("Frequency", 6.0),
+                Octaves = (int)en.Num("Octaves", 3),
+                Persistence = en.Num("Persistence", 0.5),
+                Seed = (int)en.Num("Seed", 1),
+                AlongA = en.Choice("AlongA", "Circumference", v => v == "Height" ? SurfaceAxis.Height : SurfaceAxis.Circumference),
+                AlongB = en.Choice("AlongB", "Height", v => v == "Height" ? SurfaceAxis.Height : SurfaceAxis.Circumference),
+                TileA = en.Choices.GetValueOrDefault("TileA", "Yes") != "No",
+                TileB = en.Choices.GetValueOrDefault("TileB", "No") == "Yes",
             },
         },
     };

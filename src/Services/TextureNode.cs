@@ -262,14 +262,14 @@ public class NoiseNode : TextureNode
                 // An unwrapped circumference coordinate is stretched by the marker and cane counts
                 // from TextureSettings, multiplied by the frequency.
                 var coord = axis == SurfaceAxis.Circumference
-                    ? c.U * freq * (DigitalClay3D.Models.TextureSettings.UMarkers + DigitalClay3D.Models.TextureSettings.CandyCanes)
+                    ? c.U * freq * (TextureSettings.UMarkers + TextureSettings.CandyCanes)
                     : c.HeightRatio * freq;
                 return NoiseField.FractalNoiseBand(coord, octaves, persistence, seed);
             }
 
             // When wrapping is on, both surface coordinates are passed so the band noise can be
             // made periodic.
-            return DigitalClay3D.Services.StepField.SurfaceWrappedBandNoise(c.HeightRatio, c.U, axis, freq, octaves, persistence, seed);
+            return StepField.SurfaceWrappedBandNoise(c.HeightRatio, c.U, axis, freq, octaves, persistence, seed);
         }
 
         var a = Channel(

@@ -674,7 +674,7 @@ public partial class MainLayout : IDisposable
         FileSvc.EnsureUserDirectoryExists();
         var invalid = Path.GetInvalidFileNameChars();
         var stem = new string((lastSavedFilenameStem ?? model.Name).Select(c => invalid.Contains(c) ? '_' : c).ToArray());
-        var path = Path.Combine(Microsoft.Maui.Storage.FileSystem.AppDataDirectory, "UserModels", (stem.Trim().Length > 0 ? stem : "Untitled") + ".claydesign");
+        var path = Path.Combine(FileSystem.AppDataDirectory, "UserModels", (stem.Trim().Length > 0 ? stem : "Untitled") + ".claydesign");
         await FileSvc.SaveModelAsync(model, path);
         statusMessage = $"Exported to {path}";
     }
