@@ -144,7 +144,7 @@ public partial class ClayonImportService
             : double.NaN;
         // The check passes only for values up to 1.0 or exactly 1.5; NaN from a missing value
         // fails it and warns.
-        if (apex is not (<= 1.0 or 1.5))
+        if (apex is not (<= 1.0 or ClayPhysics.WallConventionND))
         {
             warnings.Add(
                 $"Chosen Shape's 'is evaluated at' value is missing, or isn't a recognized "
@@ -157,7 +157,7 @@ public partial class ClayonImportService
         double lateral = shape.TryGetProperty("resolution", out var resEl) ? GeometryUtil.GetDoubleOrDefault(resEl, "lateral", 0) : 0;
         double apicalSmooth = shape.TryGetProperty("resolution", out var resEl2) ? GeometryUtil.GetDoubleOrDefault(resEl2, "apical smoothness", 0) : 0;
         // The segment count is at least 1, taken from the larger of lateral and apical smoothness.
-        SetProfileFromPoints(model, SegmentCount: Math.Max(1, (int)Math.Round(Math.Max(lateral, apicalSmooth))), InteriorClamps: shape.TryGetProperty("interior clamps", out var clampsEl) ? clampsEl : ClampRowDefaults(), MaxZ: ClayPhysics.MaxAxisUnits, ApexShift: Math.Abs(apex - 1.5) < 1e-9 ? ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution : 1, BodyEval: shape.TryGetProperty("body", out var bodyEl) ? bodyEl : default, Diameter: diameter);
+        SetProfileFromPoints(model, SegmentCount: Math.Max(1, (int)Math.Round(Math.Max(lateral, apicalSmooth))), InteriorClamps: shape.TryGetProperty("interior clamps", out var clampsEl) ? clampsEl : ClampRowDefaults(), MaxZ: ClayPhysics.MaxAxisUnits, ApexShift: Math.Abs(apex - ClayPhysics.WallConventionND) < 1e-9 ? ClayPhysics.WallConventionND / ClayPhysics.CsTwistApexShiftFullResolution : 1, BodyEval: shape.TryGetProperty("body", out var bodyEl) ? bodyEl : default, Diameter: diameter);
     }
 
     /// <summary>
