@@ -353,7 +353,7 @@ public sealed partial class AppSettingsService
     /// Saves the whole file for the settings dialog; an error comes back as its message instead of
     /// being thrown.
     /// </summary>
-    public (bool ok, string err) SaveWithTrainingLock(bool propCombosEnabled, bool savedPotteryMode, bool savedProfileDocked, bool savedShowGraphEditor)
+    public (bool ok, string err) TrySaveToFile(bool propCombosEnabled, bool savedPotteryMode, bool savedProfileDocked, bool savedShowGraphEditor)
     {
         try
         {

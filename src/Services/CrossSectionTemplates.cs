@@ -26,7 +26,7 @@ public static class CrossSectionTemplates
         int MinValue = 0,
         int MaxValue = 0);
 
-    private static readonly IReadOnlyList<Template> All_ = new List<Template>
+    private static readonly IReadOnlyList<Template> _all = new List<Template>
     {
         new("Circle", "\u25ef", _ => ShapeTemplates.Circle(R)),
         new("Square", "\u25a1", _ => ShapeTemplates.Square(R)),
@@ -46,5 +46,5 @@ public static class CrossSectionTemplates
     /// <summary>
     /// Exposed read-only so callers cannot change the shared list.
     /// </summary>
-    public static IReadOnlyList<Template> All => All_;
+    public static IReadOnlyList<Template> All => _all;
 }

@@ -14,16 +14,16 @@ public class MathNode : TextureNode
         // unwired inputs become constants.
         var a = A?.Evaluate(ctx) ?? 0.0;
 
-        var c = B?.Evaluate(ctx) ?? 0.0;
+        var b = B?.Evaluate(ctx) ?? 0.0;
         return Operation switch
         {
-            MathOp.Add => a + c,
-            MathOp.Subtract => a - c,
-            MathOp.Multiply => a * c,
-            MathOp.Minimum => Math.Min(a, c),
-            MathOp.Maximum => Math.Max(a, c),
+            MathOp.Add => a + b,
+            MathOp.Subtract => a - b,
+            MathOp.Multiply => a * b,
+            MathOp.Minimum => Math.Min(a, b),
+            MathOp.Maximum => Math.Max(a, b),
             // Weight 0 gives A and 1 gives B.
-            MathOp.Blend => a + (c - a) * (Weight?.Evaluate(ctx) ?? 0.0),
+            MathOp.Blend => a + (b - a) * (Weight?.Evaluate(ctx) ?? 0.0),
             _ => a,
         };
     }

@@ -356,7 +356,7 @@ public partial class MainLayout : IDisposable
     // ----- Settings -------------------------------------------
 
     private void SaveSettingsToFile() {
-        var (ok, err) = AppSettings.SaveWithTrainingLock(
+        var (ok, err) = AppSettings.TrySaveToFile(
             AppSettings.PropCombosEnabled, _settingsSavedPotteryMode,
             _settingsSavedProfileDocked, _settingsSavedShowGraphEditor);
         if (ok) {
@@ -519,11 +519,11 @@ public partial class MainLayout : IDisposable
     private void OnPresetSelected(ChangeEventArgs e)
     {
         string? presetId = e.Value?.ToString();
-        var model = PresetStore.Presets.FirstOrDefault(p => p.Id == presetId);
-        if (model != null)
+        var preset = PresetStore.Presets.FirstOrDefault(p => p.Id == presetId);
+        if (preset != null)
         {
-            PresetStore.Apply(model, this.model);
-            statusMessage = $"Preset '{model.Name}' loaded!";
+            PresetStore.Apply(preset, model);
+            statusMessage = $"Preset '{preset.Name}' loaded!";
         }
         StateHasChanged();
     }
@@ -548,7 +548,7 @@ public partial class MainLayout : IDisposable
     /// </summary>
     private void ApplyClayonBytes(byte[] bytes, string displayName) {
         var clayon = ClayonImport.TryImportBytes(bytes, displayName, SelectedManufacturer);
-        ApplyClayonModel(clayon, openLoaderID: displayName, isTrailer: true);
+        ApplyClayonModel(clayon, displayName, showWarnings: true);
     }
 
     /// <summary>Apply an imported .clayon file, given as JSON text, to the current session.</summary>
@@ -557,18 +557,18 @@ public partial class MainLayout : IDisposable
     private void ApplyClayonText(string displayName, string json)
     {
         var clayon = ClayonImport.TryImportText(json, displayName, SelectedManufacturer);
-        ApplyClayonModel(clayon, openLoaderID: displayName, isTrailer: true);
+        ApplyClayonModel(clayon, displayName, showWarnings: true);
     }
 
     /// <summary>
     /// Replaces the current model with an imported .clayon model; a failed import reports why and
-    /// keeps the current model. With isTrailer the import's warnings follow in the info dialog.
+    /// keeps the current model. With showWarnings the import's warnings follow in the info dialog.
     /// </summary>
-    private void ApplyClayonModel(ClayonImportResult? clayon, string openLoaderID, bool isTrailer)
+    private void ApplyClayonModel(ClayonImportResult? clayon, string displayName, bool showWarnings)
     {
         if (clayon == null)
         {
-            statusMessage = $"'{openLoaderID}' could not be imported.";
+            statusMessage = $"'{displayName}' could not be imported.";
             OpenInfoModal("ClayOn import failed", ClayonImport.LastError ?? statusMessage);
             return;
         }
@@ -576,7 +576,7 @@ public partial class MainLayout : IDisposable
         loadedFromLibraryEntry = null;
         lastSavedFilenameStem = Path.GetFileNameWithoutExtension(clayon.SourceFileName);
         statusMessage = $"Imported '{clayon.SourceFileName}'" + (clayon.Warnings.Count > 0 ? $" with {clayon.Warnings.Count} warning(s)." : ".");
-        if (isTrailer && clayon.Warnings.Count > 0)
+        if (showWarnings && clayon.Warnings.Count > 0)
             OpenInfoModal("ClayOn import warnings", $"'{clayon.SourceFileName}' was imported. Please note:\n\n• " + string.Join("\n\n• ", clayon.Warnings));
     }
 
