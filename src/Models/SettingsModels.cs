@@ -54,7 +54,7 @@ namespace DigitalClay3D.Models
         /// </summary>
         public double ScopeFadeMm { get; set; } = 5.0;         // 渐淡范围（mm）
 
-        // ===== 2D 新增（方向 E 重做）=====
+        // ===== 2D 新增 =====
         /// <summary>纹理位置多段列表（可叠加 N 段，每段有独立范围和渐变）</summary>
         public List<TextureBand> ExtraBands { get; set; } = new();
 
@@ -145,7 +145,7 @@ namespace DigitalClay3D.Models
         /// </summary>
         public double CellRotationDeg { get; set; } = 0;
 
-        // ===== 2D 方格位置控制（cell 中心分离，方向 E 重做）=====
+        // ===== 2D 方格位置控制（cell 中心分离）=====
         /// <summary>
         /// cell 位置间距（mm，X 方向）：让每个方格的"中心点"沿 X 平移。
         /// 0 = 不偏移；正值 = 右移。
@@ -197,7 +197,7 @@ namespace DigitalClay3D.Models
 
     /// <summary>
     /// 纹理位置段——描述一段纹理作用范围（mm 单位，绝对坐标）。
-    /// 方向 E 重做：改为 double mm 字段（去掉原 double% 模式）。
+    /// 改为 double mm 字段（去掉原 double% 模式）。
     /// </summary>
     public class TextureBand
     {
@@ -236,12 +236,12 @@ namespace DigitalClay3D.Models
         /// The window counts neighbouring contours used for droop smoothing.
         /// </summary>
         public int DroopSmoothingWindow { get; set; } = 3;     // 相邻轮廓下垂平滑窗口
-        public double PerCellJitter { get; set; } = 0.1;       // format_095：per-cell 微自混
+        public double PerCellJitter { get; set; } = 0.1;       // per-cell 微自混
         /// <summary>
         /// This sets how many simulation steps make up one revolution; larger values give a finer
         /// path at a higher cost.
         /// </summary>
-        public int StepsPerRevolution { get; set; } = 30;      // format_087：每圈步数（旋转步数调节）
+        public int StepsPerRevolution { get; set; } = 30;      // 每圈步数（旋转步数调节）
         public bool SimulateDrooping { get; set; } = false;
         public bool ShowIdealPath { get; set; } = false;
         /// <summary>
@@ -254,7 +254,7 @@ namespace DigitalClay3D.Models
         /// </summary>
         public double FlattenPerMm { get; set; } = 0;           // 边缘压扁 mm/mm 比例
 
-        // ===== 弹簧-阻尼-重力物理模拟模式（方向 E 重做）=====
+        // ===== 弹簧-阻尼-重力物理模拟模式 =====
         /// <summary>
         /// 启用物理模拟模式（true）或关闭（false）。
         /// 物理模式：每根挤出条上的一个"点"受弹力(向上) + 阻尼 + 重力(向下) 共同作用。
