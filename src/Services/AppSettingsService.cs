@@ -92,10 +92,9 @@ public sealed partial class AppSettingsService
             if (!File.Exists(SettingsFilePath))
                 return;
 
-            SettingsSnapshot? snap;
             // Missing JSON properties deserialize to null, zero or false, which the checks below
             // use to keep defaults.
-            snap = JsonSerializer.Deserialize<SettingsSnapshot>(File.ReadAllText(SettingsFilePath));
+            SettingsSnapshot? snap = JsonSerializer.Deserialize<SettingsSnapshot>(File.ReadAllText(SettingsFilePath));
             if (snap == null)
                 return;
 
