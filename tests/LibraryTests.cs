@@ -108,11 +108,11 @@ public class LibraryTests
         cut.WaitForAssertion(() => Assert.Equal("Saved 'Tall vase' to the library.", Status()));
 
         cut.FindAll(".menu-title").First(b => b.TextContent.Trim() == "Import").Click();
-        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("{\"Name\":\"Other\"}", "other.claydesign"));
+        cut.WaitForComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("{\"Name\":\"Other\"}", "other.claydesign"));
         cut.WaitForAssertion(() => Assert.Equal("Imported 'other.claydesign'.", Status()));
         Assert.Equal("Other", await ExportedName("other"));
         cut.FindAll(".menu-title").First(b => b.TextContent.Trim() == "Import").Click();
-        cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("not json", "bad.claydesign"));
+        cut.WaitForComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("not json", "bad.claydesign"));
         cut.WaitForAssertion(() => Assert.StartsWith("'bad.claydesign' could not be imported", Status()));
 
         Menu("File", "Library");
